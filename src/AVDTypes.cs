@@ -272,7 +272,8 @@ namespace dorritix.avd
         rm_free = 0x40000000u,
         rm_host = 0x40000001u,
         rm_temperary = 0x20000000u,
-        rm_persisist = 0x20000001u
+        rm_persisist = 0x20000001u,
+        RoomMode_Default = rm_mcu | rm_free | rm_temperary
     }
 
     public enum RoomOption

@@ -79,7 +79,7 @@ namespace dorritix.avd
                 Device imp = new Device();
                 CDevice device = new CDevice();
                 CApi.avd_audiodevice_getMicrophone(handle, i, out device);
-                MVideo.convertCDeviceToDevice(device, out imp);
+                MVideo.convertCDeviceToDevice(device, ref imp);
                 if(imp.name.Contains("fake_audio_device"))
                 {
                     continue;
@@ -105,7 +105,7 @@ namespace dorritix.avd
                 Device imp = new Device();
                 CDevice device = new CDevice();
                 CApi.avd_audiodevice_getSpeaker(handle, i, out device);
-                MVideo.convertCDeviceToDevice(device, out imp);
+                MVideo.convertCDeviceToDevice(device, ref imp);
                 imps.Add(imp);
             }
             return imps;
@@ -121,7 +121,7 @@ namespace dorritix.avd
             Device imp = new Device();
             CDevice device = new CDevice();
             CApi.avd_audiodevice_getRecordingMicrophone(handle, out device);
-            MVideo.convertCDeviceToDevice(device, out imp);
+            MVideo.convertCDeviceToDevice(device, ref imp);
             return imp;
         }
 
@@ -140,7 +140,7 @@ namespace dorritix.avd
             Device imp = new Device();
             CDevice device = new CDevice();
             CApi.avd_audiodevice_getPlayoutSpeaker(handle, out device);
-            MVideo.convertCDeviceToDevice(device, out imp);
+            MVideo.convertCDeviceToDevice(device, ref imp);
             return imp;
         }
 
@@ -208,7 +208,7 @@ namespace dorritix.avd
             if (onMicrophonePlugin != null)
             {
                 Device imp = new Device();
-                MVideo.convertCDeviceToDevice(device, out imp);
+                MVideo.convertCDeviceToDevice(device, ref imp);
                 onMicrophonePlugin(ref imp);
             }
         }   
@@ -218,7 +218,7 @@ namespace dorritix.avd
             if (onMicrophonePlugout != null)
             {
                 Device imp = new Device();
-                MVideo.convertCDeviceToDevice(device, out imp);
+                MVideo.convertCDeviceToDevice(device, ref imp);
                 onMicrophonePlugout(ref imp);
             }
         }
@@ -228,7 +228,7 @@ namespace dorritix.avd
             if (onSpeakerPlugin != null)
             {
                 Device imp = new Device();
-                MVideo.convertCDeviceToDevice(device, out imp);
+                MVideo.convertCDeviceToDevice(device, ref imp);
                 onSpeakerPlugin(ref imp);
             }
         }
@@ -238,7 +238,7 @@ namespace dorritix.avd
             if (onSpeakerPlugout != null)
             {
                 Device imp = new Device();
-                MVideo.convertCDeviceToDevice(device, out imp);
+                MVideo.convertCDeviceToDevice(device, ref imp);
                 onSpeakerPlugout(ref imp);
             }
         }

@@ -285,7 +285,7 @@ namespace dorritix.avd
             {
                 for (UInt32 i = 0; i < count; ++i)
                 {
-                    imp.TWhiteboard cwb = new imp.TWhiteboard();
+                    TWhiteboard cwb = new TWhiteboard();
                     Whiteboard wb=new Whiteboard();
                     imp.CApi.avd_getWhiteBoard(this.handle, i, ref cwb);
                     convertWhiteboard2Csharp(cwb, ref wb);
@@ -311,7 +311,7 @@ namespace dorritix.avd
             {
                 for (UInt32 i = 0; i < count; ++i)
                 {
-                    imp.TWhiteboard cwb = new imp.TWhiteboard();
+                    TWhiteboard cwb = new TWhiteboard();
                     Whiteboard wb = new Whiteboard();
                     imp.CApi.avd_getSharedWhiteBoard(this.handle, i, ref cwb);
                     convertWhiteboard2Csharp(cwb, ref wb);
@@ -332,7 +332,7 @@ namespace dorritix.avd
             if (onCloseBoardNotify != null)
                 onCloseBoardNotify(handle,bid);
         }
-        void OnCreateBoardNotify(int handle, imp.TWhiteboard board)
+        void OnCreateBoardNotify(int handle, TWhiteboard board)
         {
             Whiteboard wb = new Whiteboard();
             convertWhiteboard2Csharp(board, ref wb);
@@ -349,14 +349,14 @@ namespace dorritix.avd
             if (onSaveBmpNotify != null)
                 onSaveBmpNotify(handle, ret, filename);
         }
-        void OnShareBoardNotify(int handle, imp.TWhiteboard board)
+        void OnShareBoardNotify(int handle, TWhiteboard board)
         {
             Whiteboard wb = new Whiteboard();
             convertWhiteboard2Csharp(board, ref wb);
             if (onShareBoardNotify != null)
                 onShareBoardNotify(handle, wb);
         }
-        void OnUpdateBoardNotify(int handle, imp.TWhiteboard board)
+        void OnUpdateBoardNotify(int handle, TWhiteboard board)
         {
             Whiteboard wb = new Whiteboard();
             convertWhiteboard2Csharp(board, ref wb);

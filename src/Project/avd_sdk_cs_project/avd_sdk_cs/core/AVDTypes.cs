@@ -114,27 +114,27 @@ namespace dorritix.avd
 
         public bool hasMicrophone()
         {
-            return (status & (UInt32)Status.us_microphone) != 0;
+            return (status & (UInt32)Status.microphone_has) != 0;
         }
 
         public bool hasCamera()
         {
-            return (status & (UInt32)Status.us_camera) != 0;
+            return (status & (UInt32)Status.camera_has) != 0;
         }
         
         public bool isMicrophoneOn()
         {
-            return (status & (UInt32)Status.us_microphone_on) != 0;
+            return (status & (UInt32)Status.microphone_on) != 0;
         }
 
         public bool isCameraOn()
         {
-            return (status & (UInt32)Status.us_camera_on) != 0;
+            return (status & (UInt32)Status.camera_on) != 0;
         }
 
         public bool isScreenOn()
         {
-            return (status & (UInt32)Status.us_screen_on) != 0;
+            return (status & (UInt32)Status.screen_on) != 0;
         }
 
         public void setStatus(Status flag)

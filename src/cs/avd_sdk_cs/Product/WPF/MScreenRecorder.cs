@@ -136,9 +136,9 @@ namespace dorritix.avd
 
             for (int i = 0; i < size; i++)
             {
-                CScreenWindow cw = (CScreenWindow)Marshal.PtrToStructure((IntPtr)((int)wins[0] + i * cswSize), typeof(CScreenWindow));
+                CScreenWindow cw = (CScreenWindow)Marshal.PtrToStructure(wins[0] + i * cswSize, typeof(CScreenWindow));
                 ScreenWindow sw = new ScreenWindow();
-                MVideo.converCScreenWindowToSCrrenWnd(cw, out sw);
+                MVideo.converCScreenWindowToSCrrenWnd(cw, ref sw);
                 windows.Add(sw);
             }
 

@@ -1,0 +1,174 @@
+/*
+ * Stand-in for the native AVD SDK and its server (libavd_sdk), not the real SDK.
+ * The server's state (rooms, users, messages, streams, boards, records) is kept in
+ * memory in fixed-size tables; devices, screens and renders are plain stand-ins.
+ * Every callback is called synchronously, in the caller's thread, under one
+ * recursive mutex. Structs mirror the C# layouts of dorritix.avd.
+ */
+#ifndef AVD_STUB_H
+#define AVD_STUB_H
+
+#include <stdint.h>
+#include <stddef.h>
+#include <string.h>
+
+#define API __attribute__((visibility("default")))
+
+/* ErrorCode (AVDUtils.cs) */
+enum
+{
+    Err_Failure = 1001, Err_Not_Initialized = 1002, Err_Already_Initialized = 1003,
+    Err_Invalid_Arg = 1008, Err_Not_Available = 1009, Err_Not_Found = 1011,
+    Err_Wrong_Status = 1015, Err_Video_NotSupportResolution = 1028, Err_Room_Close = 1029,
+    Err_Room_None = 404, Err_Room_InUsed = 413, Err_Room_OutofUser = 507,
+    Err_Auth_Failed = 602, Err_Duplicate_Publish = 802, Err_User_DuplicateJoin = 804
+};
+
+enum { rs_scheduled = 0, rs_opening, rs_locked, rs_closed };
+enum { cs_ready = 0, cs_connecting, cs_connected, cs_connectFailed };
+
+#pragma pack(push, 1)
+typedef struct
+{
+    char roomId[64];
+    char roomName[256];
+    char appRoomId[64];
+    char roomTopic[256];
+    char ownerId[40];
+    char hostId[40];
+    char hostPassword[16];
+    char confPassword[16];
+    uint32_t startTime, duration, bandwidth, maxAttendee, maxAudio, maxVideo, roomMode;
+    int32_t status;
+} RoomInfo;
+
+typedef struct
+{
+    char userId[40];
+    char userName[32];
+    char userData[128];
+    uint32_t status;
+} User;
+
+typedef struct
+{
+    int32_t bps_received, bps_sent, lostpercent, lostpercent_received, lostpercent_sent;
+    int64_t bytes_received, bytes_sent, packets_lost, packets_lost_received, packets_lost_sent;
+    int64_t packets_received, packets_sent;
+} NetworkStats;
+
+typedef struct
+{
+    NetworkStats netstats;
+    int32_t available_receive_bandwidth, available_send_bandwidth;
+    char local_address[64];
+    char remote_address[64];
+    char transport_type[32];
+} RoomStats;
+#pragma pack(pop)
+
+/* callback structs (AVDTypes.cs, namespace imp) */
+typedef struct
+{
+    void (*onInitResult)(int result);
+    void (*onUninitResult)(int result);
+    void (*onGetRoomResult)(uint32_t callId, int result, RoomInfo *room);
+    void (*onFindRoomsResult)(uint32_t callId, int result, void *rooms, uint32_t n);
+    void (*onScheduleRoomResult)(uint32_t callId, int result, const char *roomId);
+    void (*onCancelRoomResult)(uint32_t callId, int result, const char *roomId);
+    void (*onGetUsersCountResult)(uint32_t callId, int result, uint32_t count, const char *roomId);
+} AVDEngine_Callback;
+
+typedef struct
+{
+    void (*onJoinResult)(int h, int result);
+    void (*onLeaveIndication)(int h, int reason, const char *fromId);
+    void (*onPublicData)(int h, const void *data, uint32_t len, const char *fromId);
+    void (*onPrivateData)(int h, const void *data, uint32_t len, const char *fromId);
+    void (*onAppDataNotify)(int h, const char *key, const char *value);
+    void (*onRoomStatusNotify)(int h, int status);
+    void (*onConnectionStatus)(int h, int status);
+    void *onOutgoingInviteStatusNotify;
+    void *onStreamKeepAliveTimeoutNotify;
+} AVDRoom_Callback;
+
+typedef struct
+{
+    void (*onUserJoinNotify)(int h, User *user);
+    void (*onUserLeaveNotify)(int h, User *user);
+    void (*onUserLeaveNotifyReson)(int h, int reason, User *user);
+    void (*onUserUpdateNotify)(int h, User *user);
+    void (*onUserStatusNotify)(int h, uint32_t status, const char *fromId);
+    void (*onUserDataNotify)(int h, const void *data, uint32_t size, const char *fromId);
+} AVDUserManager_Callback;
+
+/* a room handle: one client of a room */
+typedef struct
+{
+    int handle;
+    char roomId[64];
+    AVDRoom_Callback cb;
+    int joined;
+    int wasJoined;
+    User user;
+    char password[16];
+    uint32_t seq;
+} room_t;
+
+/* a room scheduled on the server */
+typedef struct
+{
+    int used;
+    RoomInfo info;
+} srvroom_t;
+
+/* a module handle bound to a room handle (usermanager, chat, audio, ...) */
+enum { K_USER = 1 };
+
+typedef struct
+{
+    int handle;
+    int kind;
+    int room;
+    union
+    {
+        AVDUserManager_Callback user;
+    } cb;
+} module_t;
+
+#define MAX_SRVROOMS 256
+#define MAX_ROOMS 64
+#define MAX_MODULES 512
+
+void avd_lock(void);
+void avd_unlock(void);
+#define RET(x) do { __typeof__(x) r_ = (x); avd_unlock(); return r_; } while (0)
+
+void cpy(char *dst, const char *src, size_t size);
+int new_handle(void);
+const char *engine_url(void);
+int engine_working(void);
+
+srvroom_t *srvroom_find(const char *roomId);
+room_t *room_get(int handle);
+room_t *room_of(int moduleOrRoomHandle);
+int room_same(room_t *a, room_t *b);
+room_t *room_find_user(const char *roomId, const char *userId);
+room_t *room_at(int i);
+void rooms_destroy_all(void);
+
+module_t *module_new(int kind, int room, const void *cb, size_t cbsize);
+module_t *module_get(int handle, int kind);
+int module_free(int handle, int kind);
+module_t *module_at(int i);
+void modules_free_room(int room);
+
+/* every module of kind k on another room handle joined to the same room as self */
+#define FOR_OTHERS(m, k, self) \
+    for (int i_ = 0; i_ < MAX_MODULES; i_++) \
+        if (((m) = module_at(i_)) && (m)->kind == (k) && room_same(room_get((m)->room), (self)) && room_get((m)->room) != (self))
+
+void user_joined(room_t *r);
+void user_left(room_t *r, int reason);
+
+#endif

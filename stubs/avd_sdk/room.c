@@ -1,0 +1,314 @@
+/*
+ * Stand-in for the native AVD SDK and its server: room handles, joining and leaving (J3),
+ * and the table of module handles bound to a room handle.
+ */
+#include <stdlib.h>
+#include "avd_stub.h"
+
+static room_t *g_rooms[MAX_ROOMS];
+static module_t g_modules[MAX_MODULES];
+static uint32_t g_joinSeq;
+
+room_t *room_at(int i) { return g_rooms[i]; }
+
+room_t *room_get(int handle)
+{
+    for (int i = 0; handle && i < MAX_ROOMS; i++)
+        if (g_rooms[i] && g_rooms[i]->handle == handle)
+            return g_rooms[i];
+    return NULL;
+}
+
+int room_same(room_t *a, room_t *b)
+{
+    return a && b && a->joined && b->joined && strcmp(a->roomId, b->roomId) == 0;
+}
+
+room_t *room_find_user(const char *roomId, const char *userId)
+{
+    for (int i = 0; userId && i < MAX_ROOMS; i++)
+    {
+        room_t *r = g_rooms[i];
+        if (r && r->joined && strcmp(r->roomId, roomId) == 0 && strcmp(r->user.userId, userId) == 0)
+            return r;
+    }
+    return NULL;
+}
+
+module_t *module_at(int i) { return g_modules[i].handle ? &g_modules[i] : NULL; }
+
+module_t *module_new(int kind, int room, const void *cb, size_t cbsize)
+{
+    if (!room_get(room))
+        return NULL;
+    for (int i = 0; i < MAX_MODULES; i++)
+        if (!g_modules[i].handle)
+        {
+            module_t *m = &g_modules[i];
+            memset(m, 0, sizeof *m);
+            m->handle = new_handle();
+            m->kind = kind;
+            m->room = room;
+            if (cb)
+                memcpy(&m->cb, cb, cbsize);
+            return m;
+        }
+    return NULL;
+}
+
+module_t *module_get(int handle, int kind)
+{
+    for (int i = 0; handle && i < MAX_MODULES; i++)
+        if (g_modules[i].handle == handle && g_modules[i].kind == kind)
+            return &g_modules[i];
+    return NULL;
+}
+
+room_t *room_of(int handle)
+{
+    room_t *r = room_get(handle);
+    for (int i = 0; !r && handle && i < MAX_MODULES; i++)
+        if (g_modules[i].handle == handle)
+            r = room_get(g_modules[i].room);
+    return r;
+}
+
+int module_free(int handle, int kind)
+{
+    module_t *m = module_get(handle, kind);
+    if (!m)
+        return Err_Not_Found;
+    m->handle = 0;
+    return 0;
+}
+
+void modules_free_room(int room)
+{
+    for (int i = 0; i < MAX_MODULES; i++)
+        if (g_modules[i].handle && g_modules[i].room == room)
+            g_modules[i].handle = 0;
+}
+
+static void room_leave(room_t *r, int reason)
+{
+    if (!r->joined)
+        return;
+    user_left(r, reason);
+    r->joined = 0;
+}
+
+static void room_free(room_t *r)
+{
+    room_leave(r, 0);
+    modules_free_room(r->handle);
+    for (int i = 0; i < MAX_ROOMS; i++)
+        if (g_rooms[i] == r)
+            g_rooms[i] = NULL;
+    free(r);
+}
+
+void rooms_destroy_all(void)
+{
+    for (int i = 0; i < MAX_ROOMS; i++)
+        if (g_rooms[i])
+            room_free(g_rooms[i]);
+}
+
+API int avd_room_init(const char *roomId, AVDRoom_Callback *cb, int *handle)
+{
+    avd_lock();
+    *handle = 0;
+    if (!engine_working())
+        RET(Err_Not_Initialized);
+    if (!roomId || !*roomId || !cb)
+        RET(Err_Invalid_Arg);
+    for (int i = 0; i < MAX_ROOMS; i++)
+        if (!g_rooms[i])
+        {
+            room_t *r = calloc(1, sizeof *r);
+            r->handle = new_handle();
+            cpy(r->roomId, roomId, sizeof r->roomId);
+            r->cb = *cb;
+            g_rooms[i] = r;
+            *handle = r->handle;
+            RET(0);
+        }
+    RET(Err_Failure);
+}
+
+API int avd_room_uninit(int handle)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r)
+        RET(Err_Not_Found);
+    room_free(r);
+    RET(0);
+}
+
+static int join_check(room_t *r, int rejoin)
+{
+    srvroom_t *s = srvroom_find(r->roomId);
+    if (!s)
+        return Err_Room_None;
+    if (s->info.status == rs_closed)
+        return Err_Room_Close;
+    const char *conf = s->info.confPassword, *host = s->info.hostPassword;
+    if (*conf && strcmp(r->password, conf) != 0 && !(*host && strcmp(r->password, host) == 0))
+        return Err_Auth_Failed;
+    if (rejoin)
+        return 0;
+    if (room_find_user(r->roomId, r->user.userId))
+        return Err_User_DuplicateJoin;
+    uint32_t n = 0;
+    for (int i = 0; i < MAX_ROOMS; i++)
+        if (g_rooms[i] && g_rooms[i]->joined && strcmp(g_rooms[i]->roomId, r->roomId) == 0)
+            n++;
+    if (s->info.maxAttendee && n >= s->info.maxAttendee)
+        return Err_Room_OutofUser;
+    return 0;
+}
+
+static int room_connect(room_t *r, int rejoin)
+{
+    if (r->cb.onConnectionStatus)
+        r->cb.onConnectionStatus(r->handle, cs_connecting);
+    int result = join_check(r, rejoin);
+    if (r->cb.onConnectionStatus)
+        r->cb.onConnectionStatus(r->handle, result ? cs_connectFailed : cs_connected);
+    if (!result && !r->joined)
+    {
+        r->joined = r->wasJoined = 1;
+        r->seq = ++g_joinSeq;
+        user_joined(r);
+    }
+    if (r->cb.onJoinResult)
+        r->cb.onJoinResult(r->handle, result);
+    return result;
+}
+
+API int avd_room_join(int handle, const User *user, const char *password, void (*joinResult)(int))
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r || !user || !*user->userId)
+        RET(Err_Invalid_Arg);
+    if (r->joined)
+        RET(Err_Wrong_Status);
+    memset(&r->user, 0, sizeof r->user);
+    cpy(r->user.userId, user->userId, sizeof r->user.userId);
+    memcpy(r->user.userName, user->userName, sizeof r->user.userName);
+    r->user.userName[sizeof r->user.userName - 1] = 0;
+    cpy(r->password, password, sizeof r->password);
+    int result = room_connect(r, 0);
+    if (joinResult)
+        joinResult(result);
+    RET(result);
+}
+
+API int avd_room_reJoin(int handle)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r)
+        RET(Err_Invalid_Arg);
+    if (!r->wasJoined)
+        RET(Err_Wrong_Status);
+    RET(room_connect(r, r->joined));
+}
+
+API int avd_room_leave(int handle, int reason)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r)
+        RET(Err_Invalid_Arg);
+    if (!r->joined)
+        RET(Err_Wrong_Status);
+    room_leave(r, reason);
+    RET(0);
+}
+
+API int avd_room_close(int handle)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r || !r->joined)
+        RET(Err_Wrong_Status);
+    srvroom_t *s = srvroom_find(r->roomId);
+    if (s)
+        s->info.status = rs_closed;
+    room_t *in[MAX_ROOMS];
+    int n = 0;
+    for (int i = 0; i < MAX_ROOMS; i++)
+        if (room_same(g_rooms[i], r))
+            in[n++] = g_rooms[i];
+    for (int i = 0; i < n; i++)
+        in[i]->joined = 0;
+    for (int i = 0; i < n; i++)
+    {
+        if (in[i]->cb.onRoomStatusNotify)
+            in[i]->cb.onRoomStatusNotify(in[i]->handle, rs_closed);
+        if (in[i] != r && in[i]->cb.onLeaveIndication)
+            in[i]->cb.onLeaveIndication(in[i]->handle, Err_Room_Close, r->user.userId);
+    }
+    RET(0);
+}
+
+API int avd_room_kickoutUser(int handle, int reason, const char *userId)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r || !r->joined)
+        RET(Err_Wrong_Status);
+    room_t *k = room_find_user(r->roomId, userId);
+    if (!k)
+        RET(Err_Not_Found);
+    room_leave(k, reason);
+    if (k->cb.onLeaveIndication)
+        k->cb.onLeaveIndication(k->handle, reason, r->user.userId);
+    RET(0);
+}
+
+static int room_string(int handle, char *buf, uint32_t *len, size_t field)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    srvroom_t *s = r ? srvroom_find(r->roomId) : NULL;
+    if (!r || !buf || !len)
+        RET(Err_Invalid_Arg);
+    cpy(buf, field == 0 ? r->roomId : s ? (const char *)&s->info + field : "", *len);
+    *len = (uint32_t)strlen(buf);
+    RET(s || field == 0 ? 0 : Err_Room_None);
+}
+
+API int avd_room_getRoomId(int handle, char *buf, uint32_t *len)
+{
+    return room_string(handle, buf, len, 0);
+}
+
+API int avd_room_getRoomName(int handle, char *buf, uint32_t *len)
+{
+    return room_string(handle, buf, len, offsetof(RoomInfo, roomName));
+}
+
+API int avd_room_getAppRoomId(int handle, char *buf, uint32_t *len)
+{
+    return room_string(handle, buf, len, offsetof(RoomInfo, appRoomId));
+}
+
+API int avd_room_getRoomTopic(int handle, char *buf, uint32_t *len)
+{
+    return room_string(handle, buf, len, offsetof(RoomInfo, roomTopic));
+}
+
+API int avd_room_getRoomInfo(int handle, RoomInfo *info)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    srvroom_t *s = r ? srvroom_find(r->roomId) : NULL;
+    if (!s)
+        RET(Err_Room_None);
+    *info = s->info;
+    RET(0);
+}

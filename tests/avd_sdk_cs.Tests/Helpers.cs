@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using dorritix.avd;
+using dorritix.avd.imp;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace avd_sdk_cs.Tests
+{
+    /// <summary>Starts the engine for a test and stops it after; each test books its own room.</summary>
+    public abstract class EngineTest : IDisposable
+    {
+        protected readonly AVDEngine engine = AVDEngine.instance();
+        protected readonly string roomId = "r" + Guid.NewGuid().ToString("N").Substring(0, 12);
+
+        protected void start()
+        {
+            Assert.Equal(0, engine.initAsync("http://localhost:8080", "key", "secret"));
+        }
+
+        protected void schedule(string confPassword = "", string hostPassword = "", uint maxAttendee = 0)
+        {
+            Assert.Equal(0, engine.scheduleRoomAsync("Name " + roomId, "Topic", "app-" + roomId, roomId, "owner", confPassword, hostPassword, "host", maxAttendee));
+        }
+
+        /// <summary>The engine started, the room booked and joined as "me".</summary>
+        protected Room joined()
+        {
+            start();
+            schedule();
+            Room room = Room.obtain(roomId);
+            Assert.Equal(0, room.joinAsync("me", "Me", ""));
+            return room;
+        }
+
+        public void Dispose()
+        {
+            if (engine.isWorking())
+                engine.uninit();
+        }
+    }
+
+    /// <summary>Another machine's client in the same room, made with CApi directly.</summary>
+    public sealed class Peer
+    {
+        public readonly int handle;
+        public readonly int joinResult;
+        public readonly string userId;
+        public readonly List<string> events = new List<string>();
+        AVDRoom_Callback cb;
+
+        public Peer(string roomId, string userId, string password = "")
+        {
+            this.userId = userId;
+            cb.onJoinResult = (h, result) => events.Add("join " + result);
+            cb.onLeaveIndication = (h, reason, fromId) => events.Add("leave " + reason + " " + fromId);
+            cb.onRoomStatusNotify = (h, status) => events.Add("status " + status);
+            CApi.avd_room_init(roomId, ref cb, out handle);
+            User user = new User { userId = userId, userName = Utils.StrToUtf8ByteArray(userId, 32, true) };
+            joinResult = CApi.avd_room_join(handle, ref user, password, null);
+        }
+    }
+}
