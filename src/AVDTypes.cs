@@ -543,9 +543,9 @@ namespace dorritix.avd
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void imp_onLeaveIndication(int handle, int result, string fromId);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void imp_onPublicData(int handle, byte[] data, UInt32 len, string fromId);
+        public delegate void imp_onPublicData(int handle, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] data, UInt32 len, string fromId);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void imp_onPrivateData(int handle, byte[] data, UInt32 len, string fromId);
+        public delegate void imp_onPrivateData(int handle, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] data, UInt32 len, string fromId);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void imp_onAppDataNotify(int handle, string key, string value);
 

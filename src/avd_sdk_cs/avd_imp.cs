@@ -10,7 +10,7 @@ namespace dorritix.avd.imp
     public delegate void imp_onUpdateBoardNotify(int handle, TWhiteboard board);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    public delegate void imp_onUserDataNotify(int handle, byte[] userData, uint size, string fromId);
+    public delegate void imp_onUserDataNotify(int handle, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] userData, uint size, string fromId);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void imp_onUserJoinNotify(int handle, ref User user);

@@ -52,6 +52,14 @@ typedef struct
 
 typedef struct
 {
+    uint32_t timestamp;
+    char fromId[40];
+    char fromName[32];
+    char message[1024];
+} Message;
+
+typedef struct
+{
     int32_t bps_received, bps_sent, lostpercent, lostpercent_received, lostpercent_sent;
     int64_t bytes_received, bytes_sent, packets_lost, packets_lost_received, packets_lost_sent;
     int64_t packets_received, packets_sent;
@@ -102,6 +110,14 @@ typedef struct
     void (*onUserDataNotify)(int h, const void *data, uint32_t size, const char *fromId);
 } AVDUserManager_Callback;
 
+typedef struct
+{
+    void (*onPublicMessage)(int h, Message *message);
+    void (*onPrivateMessage)(int h, Message *message);
+} AVDChat_Callback;
+
+#define MAX_ROOM_OPTIONS 16
+
 /* a room handle: one client of a room */
 typedef struct
 {
@@ -113,17 +129,43 @@ typedef struct
     User user;
     char password[16];
     uint32_t seq;
+    int statsOn;
+    NetworkStats stats;
+    struct { int used; int type; char value[256]; } options[MAX_ROOM_OPTIONS];
 } room_t;
+
+#define MAX_APPDATA 32
+#define MAX_HISTORY 1000
+#define MAX_STREAMS 32
+
+/* a message kept by the room: public when toId is empty */
+typedef struct
+{
+    Message m;
+    char toId[40];
+} histmsg_t;
+
+/* a device published in a room: its id is <userId>_<local device id> */
+typedef struct
+{
+    int used;
+    char deviceId[256];
+    char ownerId[40];
+} stream_t;
 
 /* a room scheduled on the server */
 typedef struct
 {
     int used;
     RoomInfo info;
+    struct { char key[64]; char value[256]; } appdata[MAX_APPDATA];
+    histmsg_t *history;            /* ring of MAX_HISTORY, allocated with the first message */
+    int historyCount, historyNext;
+    stream_t streams[MAX_STREAMS];
 } srvroom_t;
 
 /* a module handle bound to a room handle (usermanager, chat, audio, ...) */
-enum { K_USER = 1 };
+enum { K_USER = 1, K_CHAT };
 
 typedef struct
 {
@@ -133,6 +175,7 @@ typedef struct
     union
     {
         AVDUserManager_Callback user;
+        AVDChat_Callback chat;
     } cb;
 } module_t;
 
@@ -168,7 +211,12 @@ void modules_free_room(int room);
     for (int i_ = 0; i_ < MAX_MODULES; i_++) \
         if (((m) = module_at(i_)) && (m)->kind == (k) && room_same(room_get((m)->room), (self)) && room_get((m)->room) != (self))
 
+void count_sent(room_t *r, uint32_t len);
+void count_received(room_t *r, uint32_t len);
+stream_t *stream_find(room_t *r, const char *deviceId);
+
 void user_joined(room_t *r);
 void user_left(room_t *r, int reason);
+void user_status(room_t *r, uint32_t status);
 
 #endif

@@ -4,6 +4,7 @@
 #define _GNU_SOURCE
 #include <pthread.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include "avd_stub.h"
 
 static pthread_mutex_t g_mutex = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
@@ -224,7 +225,11 @@ API int avd_engine_cancelRoom(uint32_t *callId, const char *roomId)
         RET(Err_Not_Initialized);
     srvroom_t *r = srvroom_find(roomId);
     if (r)
+    {
+        free(r->history);
+        r->history = NULL;
         r->used = 0;
+    }
     int result = r ? 0 : Err_Room_None;
     if (g_cb.onCancelRoomResult)
         g_cb.onCancelRoomResult(*callId, result, roomId);

@@ -312,3 +312,188 @@ API int avd_room_getRoomInfo(int handle, RoomInfo *info)
     *info = s->info;
     RET(0);
 }
+
+/* room state (J4) */
+
+static void notify_room(room_t *r, int status, const char *key, const char *value)
+{
+    for (int i = 0; i < MAX_ROOMS; i++)
+    {
+        room_t *o = g_rooms[i];
+        if (!o || !(o == r || room_same(o, r)))
+            continue;
+        if (key && o->cb.onAppDataNotify)
+            o->cb.onAppDataNotify(o->handle, key, value);
+        if (!key && o->cb.onRoomStatusNotify)
+            o->cb.onRoomStatusNotify(o->handle, status);
+    }
+}
+
+API int avd_room_updateRoomStatus(int handle, int status)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
+    if (!s)
+        RET(Err_Wrong_Status);
+    if (status < rs_scheduled || status > rs_closed)
+        RET(Err_Invalid_Arg);
+    s->info.status = status;
+    notify_room(r, status, NULL, NULL);
+    RET(0);
+}
+
+API int avd_room_getRoomStatus(int handle)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    srvroom_t *s = r ? srvroom_find(r->roomId) : NULL;
+    RET(s ? s->info.status : rs_closed);
+}
+
+API int avd_room_updateAppData(int handle, const char *key, const char *value)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
+    if (!s)
+        RET(Err_Wrong_Status);
+    if (!key || !*key)
+        RET(Err_Invalid_Arg);
+    int slot = -1;
+    for (int i = 0; i < MAX_APPDATA && slot < 0; i++)
+        if (strcmp(s->appdata[i].key, key) == 0)
+            slot = i;
+    for (int i = 0; i < MAX_APPDATA && slot < 0; i++)
+        if (!*s->appdata[i].key)
+            slot = i;
+    if (slot < 0)
+        RET(Err_Failure);
+    cpy(s->appdata[slot].key, key, sizeof s->appdata[slot].key);
+    cpy(s->appdata[slot].value, value, sizeof s->appdata[slot].value);
+    notify_room(r, 0, s->appdata[slot].key, s->appdata[slot].value);
+    RET(0);
+}
+
+API int avd_room_getAppData(int handle, const char *key, char *buf, uint32_t *size)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    srvroom_t *s = r ? srvroom_find(r->roomId) : NULL;
+    for (int i = 0; s && key && *key && i < MAX_APPDATA; i++)
+        if (strcmp(s->appdata[i].key, key) == 0)
+        {
+            cpy(buf, s->appdata[i].value, *size);
+            *size = (uint32_t)strlen(buf);
+            RET(0);
+        }
+    RET(Err_Not_Found);
+}
+
+API int avd_room_setOption2(int handle, int type, const char *value)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r)
+        RET(Err_Invalid_Arg);
+    int slot = -1;
+    for (int i = 0; i < MAX_ROOM_OPTIONS && slot < 0; i++)
+        if (r->options[i].used && r->options[i].type == type)
+            slot = i;
+    for (int i = 0; i < MAX_ROOM_OPTIONS && slot < 0; i++)
+        if (!r->options[i].used)
+            slot = i;
+    if (slot < 0)
+        RET(Err_Failure);
+    r->options[slot].used = 1;
+    r->options[slot].type = type;
+    cpy(r->options[slot].value, value, sizeof r->options[slot].value);
+    RET(0);
+}
+
+API int avd_room_getOption2(int handle, int type, char *buf, uint32_t *len)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    for (int i = 0; r && i < MAX_ROOM_OPTIONS; i++)
+        if (r->options[i].used && r->options[i].type == type)
+        {
+            cpy(buf, r->options[i].value, *len);
+            *len = (uint32_t)strlen(buf);
+            RET(0);
+        }
+    RET(Err_Not_Found);
+}
+
+void count_sent(room_t *r, uint32_t len)
+{
+    if (r->statsOn)
+        r->stats.bytes_sent += len, r->stats.packets_sent++;
+}
+
+void count_received(room_t *r, uint32_t len)
+{
+    if (r->statsOn)
+        r->stats.bytes_received += len, r->stats.packets_received++;
+}
+
+API int avd_room_enableStats(int handle, int enable)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r)
+        RET(Err_Invalid_Arg);
+    r->statsOn = enable != 0;
+    RET(0);
+}
+
+API int avd_room_getRoomStats(int handle, RoomStats *stats)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r)
+        RET(Err_Invalid_Arg);
+    memset(stats, 0, sizeof *stats);
+    stats->netstats = r->stats;
+    cpy(stats->local_address, "127.0.0.1", sizeof stats->local_address);
+    cpy(stats->remote_address, engine_url(), sizeof stats->remote_address);
+    cpy(stats->transport_type, "tcp", sizeof stats->transport_type);
+    RET(0);
+}
+
+/* data channel (J5) */
+
+API int avd_room_sendPublicData(int handle, const void *data, uint32_t len)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r || !r->joined)
+        RET(Err_Wrong_Status);
+    count_sent(r, len);
+    for (int i = 0; i < MAX_ROOMS; i++)
+    {
+        room_t *o = g_rooms[i];
+        if (o == r || !room_same(o, r))
+            continue;
+        count_received(o, len);
+        if (o->cb.onPublicData)
+            o->cb.onPublicData(o->handle, data, len, r->user.userId);
+    }
+    RET(0);
+}
+
+API int avd_room_sendPrivateData(int handle, const void *data, uint32_t len, const char *toId)
+{
+    avd_lock();
+    room_t *r = room_get(handle);
+    if (!r || !r->joined)
+        RET(Err_Wrong_Status);
+    room_t *o = room_find_user(r->roomId, toId);
+    if (!o)
+        RET(Err_Not_Found);
+    count_sent(r, len);
+    count_received(o, len);
+    if (o->cb.onPrivateData)
+        o->cb.onPrivateData(o->handle, data, len, r->user.userId);
+    RET(0);
+}

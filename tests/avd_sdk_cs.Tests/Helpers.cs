@@ -49,6 +49,8 @@ namespace avd_sdk_cs.Tests
         public readonly string userId;
         public readonly List<string> events = new List<string>();
         AVDRoom_Callback cb;
+        AVDUserManager_Callback userCB;
+        AVDChat_Callback chatCB;
 
         public Peer(string roomId, string userId, string password = "")
         {
@@ -59,6 +61,21 @@ namespace avd_sdk_cs.Tests
             CApi.avd_room_init(roomId, ref cb, out handle);
             User user = new User { userId = userId, userName = Utils.StrToUtf8ByteArray(userId, 32, true) };
             joinResult = CApi.avd_room_join(handle, ref user, password, null);
+        }
+
+        public int users()
+        {
+            int h = 0;
+            CApi.avd_usermanager_init(handle, ref userCB, ref h);
+            return h;
+        }
+
+        public int chat()
+        {
+            int h = 0;
+            chatCB.onPrivateMessage = (int hh, ref Message m) => events.Add("private " + Utils.GetUtf8String(m.message));
+            CApi.avd_chat_init(handle, ref chatCB, ref h);
+            return h;
         }
     }
 }
