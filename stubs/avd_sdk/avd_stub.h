@@ -60,6 +60,26 @@ typedef struct
 
 typedef struct
 {
+    char id[256];
+    char realid[256];
+    char name[64];
+    int32_t status;
+} CDevice;
+
+typedef struct
+{
+    char userId[40];
+} TUserId;
+
+typedef struct
+{
+    int32_t input_level, output_level, count;
+    char userids[16 * 40];
+    int32_t levels[16];
+} CAudioInfo;
+
+typedef struct
+{
     int32_t bps_received, bps_sent, lostpercent, lostpercent_received, lostpercent_sent;
     int64_t bytes_received, bytes_sent, packets_lost, packets_lost_received, packets_lost_sent;
     int64_t packets_received, packets_sent;
@@ -116,6 +136,35 @@ typedef struct
     void (*onPrivateMessage)(int h, Message *message);
 } AVDChat_Callback;
 
+typedef struct
+{
+    void (*onMicrophoneStatusNotify)(int h, int status, const char *deviceId);
+    void (*onAudioLevelMonitorNotify)(int h, CAudioInfo *info);
+    void (*onOpenMicrophoneResult)(int h, int result);
+    void (*onCloseMicrophoneResult)(int h, int result);
+    void (*onSubscribeResult)(int h, int result, const char *userId);
+    void (*onUnsubscribeResult)(int h, int result, const char *userId);
+} AVDAudio_Callback;
+
+typedef struct
+{
+    void *onMicrophonePlugin, *onMicrophonePlugout, *onSpeakerPlugin, *onSpeakerPlugout;
+    void (*onMicrophoneVolumeChanged)(int h, uint32_t volume);
+    void (*onSpeakerVolumeChanged)(int h, uint32_t volume);
+} AVDAudioDevice_Callback;
+
+typedef struct
+{
+    void (*audioStreamOut)(int h, const char *userId, uint64_t timestamp_ns, int sampleRate, int channels, const void *data, uint32_t len);
+} Audioexport_Callback;
+
+enum { ds_none = 0, ds_ready, ds_published, ds_muted };
+
+/* Status flags of a user (enum Status) */
+#define ST_MICROPHONE_ON 0x40000000u
+#define ST_CAMERA_ON 0x10000000u
+#define ST_SCREEN_ON 0x02000000u
+
 #define MAX_ROOM_OPTIONS 16
 
 /* a room handle: one client of a room */
@@ -129,6 +178,9 @@ typedef struct
     User user;
     char password[16];
     uint32_t seq;
+    int mic;                       /* ds_none, ds_published or ds_muted */
+    char micId[256];               /* the published microphone's device id */
+    int speakerMuted;
     int statsOn;
     NetworkStats stats;
     struct { int used; int type; char value[256]; } options[MAX_ROOM_OPTIONS];
@@ -165,17 +217,25 @@ typedef struct
 } srvroom_t;
 
 /* a module handle bound to a room handle (usermanager, chat, audio, ...) */
-enum { K_USER = 1, K_CHAT };
+enum { K_USER = 1, K_CHAT, K_AUDIO, K_AUDIODEVICE, K_AUDIOEXPORT };
+
+#define MAX_SUBS 16
 
 typedef struct
 {
     int handle;
     int kind;
     int room;
+    int flag;                      /* audio: monitoring the level */
+    int nsubs;                     /* what this module subscribes to: user or device ids */
+    char subs[MAX_SUBS][256];
     union
     {
         AVDUserManager_Callback user;
         AVDChat_Callback chat;
+        AVDAudio_Callback audio;
+        AVDAudioDevice_Callback audiodevice;
+        Audioexport_Callback audioexport;
     } cb;
 } module_t;
 
@@ -214,6 +274,14 @@ void modules_free_room(int room);
 void count_sent(room_t *r, uint32_t len);
 void count_received(room_t *r, uint32_t len);
 stream_t *stream_find(room_t *r, const char *deviceId);
+stream_t *stream_add(room_t *r, const char *localId);
+void stream_remove(room_t *r, const char *deviceId);
+module_t *module_of(room_t *r, int kind);
+int sub_find(module_t *m, const char *id);
+int sub_add(module_t *m, const char *id);
+int sub_remove(module_t *m, const char *id);
+void subs_drop(room_t *r, int kind, const char *id);
+void audio_left(room_t *r);
 
 void user_joined(room_t *r);
 void user_left(room_t *r, int reason);

@@ -12,17 +12,6 @@ static room_t *chat_room(int handle)
     return r && r->joined ? r : NULL;
 }
 
-static module_t *chat_of(room_t *r)
-{
-    for (int i = 0; r && i < MAX_MODULES; i++)
-    {
-        module_t *m = module_at(i);
-        if (m && m->kind == K_CHAT && m->room == r->handle)
-            return m;
-    }
-    return NULL;
-}
-
 API int avd_chat_init(int room, AVDChat_Callback *cb, int *handle)
 {
     avd_lock();
@@ -88,7 +77,7 @@ API int avd_chat_sendPrivateMessage(int handle, const char *text, uint32_t len, 
     Message *msg = keep(r, text, len, toId);
     count_sent(r, len);
     count_received(to, len);
-    module_t *m = chat_of(to);
+    module_t *m = module_of(to, K_CHAT);
     if (m && m->cb.chat.onPrivateMessage)
         m->cb.chat.onPrivateMessage(m->handle, msg);
     RET(0);

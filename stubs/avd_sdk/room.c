@@ -2,6 +2,7 @@
  * Stand-in for the native AVD SDK and its server: room handles, joining and leaving (J3),
  * and the table of module handles bound to a room handle.
  */
+#include <stdio.h>
 #include <stdlib.h>
 #include "avd_stub.h"
 
@@ -89,10 +90,87 @@ void modules_free_room(int room)
             g_modules[i].handle = 0;
 }
 
+module_t *module_of(room_t *r, int kind)
+{
+    for (int i = 0; r && i < MAX_MODULES; i++)
+        if (g_modules[i].handle && g_modules[i].kind == kind && g_modules[i].room == r->handle)
+            return &g_modules[i];
+    return NULL;
+}
+
+int sub_find(module_t *m, const char *id)
+{
+    for (int i = 0; id && i < m->nsubs; i++)
+        if (strcmp(m->subs[i], id) == 0)
+            return i;
+    return -1;
+}
+
+int sub_add(module_t *m, const char *id)
+{
+    if (sub_find(m, id) >= 0)
+        return 0;
+    if (m->nsubs == MAX_SUBS)
+        return Err_Failure;
+    cpy(m->subs[m->nsubs++], id, sizeof m->subs[0]);
+    return 0;
+}
+
+int sub_remove(module_t *m, const char *id)
+{
+    int i = sub_find(m, id);
+    if (i < 0)
+        return Err_Not_Found;
+    memmove(m->subs[i], m->subs[i + 1], (size_t)(--m->nsubs - i) * sizeof m->subs[0]);
+    return 0;
+}
+
+/* every module of that kind in r's room stops subscribing to id */
+void subs_drop(room_t *r, int kind, const char *id)
+{
+    for (int i = 0; i < MAX_MODULES; i++)
+        if (g_modules[i].handle && g_modules[i].kind == kind && room_same(room_get(g_modules[i].room), r))
+            sub_remove(&g_modules[i], id);
+}
+
+stream_t *stream_find(room_t *r, const char *deviceId)
+{
+    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
+    for (int i = 0; s && deviceId && i < MAX_STREAMS; i++)
+        if (s->streams[i].used && strcmp(s->streams[i].deviceId, deviceId) == 0)
+            return &s->streams[i];
+    return NULL;
+}
+
+/* publishes r's local device localId as <userId>_<localId> */
+stream_t *stream_add(room_t *r, const char *localId)
+{
+    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
+    for (int i = 0; s && i < MAX_STREAMS; i++)
+        if (!s->streams[i].used)
+        {
+            stream_t *d = &s->streams[i];
+            memset(d, 0, sizeof *d);
+            d->used = 1;
+            snprintf(d->deviceId, sizeof d->deviceId, "%s_%s", r->user.userId, localId);
+            cpy(d->ownerId, r->user.userId, sizeof d->ownerId);
+            return d;
+        }
+    return NULL;
+}
+
+void stream_remove(room_t *r, const char *deviceId)
+{
+    stream_t *d = stream_find(r, deviceId);
+    if (d)
+        d->used = 0;
+}
+
 static void room_leave(room_t *r, int reason)
 {
     if (!r->joined)
         return;
+    audio_left(r);
     user_left(r, reason);
     r->joined = 0;
 }
@@ -243,6 +321,8 @@ API int avd_room_close(int handle)
     for (int i = 0; i < MAX_ROOMS; i++)
         if (room_same(g_rooms[i], r))
             in[n++] = g_rooms[i];
+    for (int i = 0; i < n; i++)
+        audio_left(in[i]);
     for (int i = 0; i < n; i++)
         in[i]->joined = 0;
     for (int i = 0; i < n; i++)

@@ -46,15 +46,6 @@ static room_t *self_of(int handle)
     return r && r->joined ? r : NULL;
 }
 
-stream_t *stream_find(room_t *r, const char *deviceId)
-{
-    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
-    for (int i = 0; s && deviceId && i < MAX_STREAMS; i++)
-        if (s->streams[i].used && strcmp(s->streams[i].deviceId, deviceId) == 0)
-            return &s->streams[i];
-    return NULL;
-}
-
 API int avd_usermanager_updateUser(int handle, const User *user)
 {
     avd_lock();

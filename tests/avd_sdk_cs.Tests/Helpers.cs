@@ -51,6 +51,7 @@ namespace avd_sdk_cs.Tests
         AVDRoom_Callback cb;
         AVDUserManager_Callback userCB;
         AVDChat_Callback chatCB;
+        AVDAudio_Callback audioCB;
 
         public Peer(string roomId, string userId, string password = "")
         {
@@ -67,6 +68,13 @@ namespace avd_sdk_cs.Tests
         {
             int h = 0;
             CApi.avd_usermanager_init(handle, ref userCB, ref h);
+            return h;
+        }
+
+        public int audio()
+        {
+            int h = 0;
+            CApi.avd_audio_init(handle, ref audioCB, ref h);
             return h;
         }
 
