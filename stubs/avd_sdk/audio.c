@@ -84,7 +84,7 @@ void audio_left(room_t *r)
 static int mic_open(room_t *r)
 {
     module_t *self = module_of(r, K_AUDIO);
-    stream_t *d = r->mic == ds_none ? stream_add(r, g_mics[g_mic]) : NULL;
+    stream_t *d = r->mic == ds_none ? stream_add(r, S_AUDIO, g_mics[g_mic]) : NULL;
     int result = r->mic != ds_none ? Err_Duplicate_Publish : d ? 0 : Err_Failure;
     if (!result)
     {

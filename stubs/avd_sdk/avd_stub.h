@@ -73,6 +73,25 @@ typedef struct
 
 typedef struct
 {
+    CDevice device;
+    uint32_t level;
+    char description[128];
+    uint32_t deviceQualities, publishedQualities;
+} CVideoDevice;
+
+typedef struct
+{
+    uint32_t width, height, maxFPS;
+} CameraCapability;
+
+typedef struct
+{
+    CVideoDevice videodevice;
+    int32_t type;
+} CScreenWindow;
+
+typedef struct
+{
     int32_t input_level, output_level, count;
     char userids[16 * 40];
     int32_t levels[16];
@@ -93,7 +112,21 @@ typedef struct
     char remote_address[64];
     char transport_type[32];
 } RoomStats;
+
+typedef struct
+{
+    NetworkStats netstats;
+    char media_type[32];
+    char codec_name[32];
+    int32_t audio_input_level, audio_output_level, frame_width, frame_height, frame_rate;
+} MediaStats;
 #pragma pack(pop)
+
+typedef struct
+{
+    CVideoDevice videodevice;
+    int32_t type;
+} CCamera;
 
 /* callback structs (AVDTypes.cs, namespace imp) */
 typedef struct
@@ -158,6 +191,30 @@ typedef struct
     void (*audioStreamOut)(int h, const char *userId, uint64_t timestamp_ns, int sampleRate, int channels, const void *data, uint32_t len);
 } Audioexport_Callback;
 
+typedef struct
+{
+    void (*onCameraStatusNotify)(int h, int status, const char *fromId);
+    void (*onCameraDataNotify)(int h, int level, const char *description, const char *fromId);
+    void (*onPublishCameraNotify)(int h, CCamera *camera);
+    void (*onUnpublishCameraNotify)(int h, CCamera *camera);
+    void (*onSubscribeResult)(int h, int result, const char *deviceId);
+    void (*onUnsubscribeResult)(int h, int result, const char *deviceId);
+    void (*onPublishLocalResult)(int h, int result, const char *deviceId);
+    void (*onUnpublishLocalResult)(int h, int result, const char *deviceId);
+    void (*onCameraCapabilityNotify)(int h, const char *fromId, int width, int height, int fps);
+} AVDVideo_Callback;
+
+typedef struct
+{
+    void *onCameraPlugin, *onCameraPlugout;
+} AVDVideoDevice_Callback;
+
+typedef struct
+{
+    int (*onStart)(void);
+    void (*onStop)(void);
+} AVDFakeVideo_Callback;
+
 enum { ds_none = 0, ds_ready, ds_published, ds_muted };
 
 /* Status flags of a user (enum Status) */
@@ -197,12 +254,20 @@ typedef struct
     char toId[40];
 } histmsg_t;
 
+enum { S_AUDIO = 1, S_CAMERA, S_SCREEN };
+
 /* a device published in a room: its id is <userId>_<local device id> */
 typedef struct
 {
     int used;
+    int kind;
     char deviceId[256];
     char ownerId[40];
+    char localId[64];
+    char name[64];
+    int type;                      /* CameraType or ScreenType */
+    uint32_t level;
+    char description[128];
 } stream_t;
 
 /* a room scheduled on the server */
@@ -217,7 +282,7 @@ typedef struct
 } srvroom_t;
 
 /* a module handle bound to a room handle (usermanager, chat, audio, ...) */
-enum { K_USER = 1, K_CHAT, K_AUDIO, K_AUDIODEVICE, K_AUDIOEXPORT };
+enum { K_USER = 1, K_CHAT, K_AUDIO, K_AUDIODEVICE, K_AUDIOEXPORT, K_VIDEO, K_VIDEODEVICE };
 
 #define MAX_SUBS 16
 
@@ -236,6 +301,7 @@ typedef struct
         AVDAudio_Callback audio;
         AVDAudioDevice_Callback audiodevice;
         Audioexport_Callback audioexport;
+        AVDVideo_Callback video;
     } cb;
 } module_t;
 
@@ -274,7 +340,7 @@ void modules_free_room(int room);
 void count_sent(room_t *r, uint32_t len);
 void count_received(room_t *r, uint32_t len);
 stream_t *stream_find(room_t *r, const char *deviceId);
-stream_t *stream_add(room_t *r, const char *localId);
+stream_t *stream_add(room_t *r, int kind, const char *localId);
 void stream_remove(room_t *r, const char *deviceId);
 module_t *module_of(room_t *r, int kind);
 int sub_find(module_t *m, const char *id);
@@ -282,6 +348,23 @@ int sub_add(module_t *m, const char *id);
 int sub_remove(module_t *m, const char *id);
 void subs_drop(room_t *r, int kind, const char *id);
 void audio_left(room_t *r);
+void video_left(room_t *r);
+
+/* the last frame of a camera or screen: raw, or encoded when format is the codec's fourcc */
+typedef struct
+{
+    uint32_t format;
+    int width, height;
+    uint32_t len;
+    unsigned char *data;
+} frame_t;
+
+int render_exists(int render);
+void render_show(int render, int room, const char *deviceId);
+void renders_clear(int room, const char *deviceId);
+const frame_t *frame_of(room_t *owner, const char *localId);
+int fake_bind(int capturer, int room, const char *localId);
+void fake_unbind_room(int room);
 
 void user_joined(room_t *r);
 void user_left(room_t *r, int reason);

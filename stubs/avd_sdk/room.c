@@ -143,7 +143,7 @@ stream_t *stream_find(room_t *r, const char *deviceId)
 }
 
 /* publishes r's local device localId as <userId>_<localId> */
-stream_t *stream_add(room_t *r, const char *localId)
+stream_t *stream_add(room_t *r, int kind, const char *localId)
 {
     srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
     for (int i = 0; s && i < MAX_STREAMS; i++)
@@ -152,6 +152,9 @@ stream_t *stream_add(room_t *r, const char *localId)
             stream_t *d = &s->streams[i];
             memset(d, 0, sizeof *d);
             d->used = 1;
+            d->kind = kind;
+            cpy(d->localId, localId, sizeof d->localId);
+            cpy(d->name, localId, sizeof d->name);
             snprintf(d->deviceId, sizeof d->deviceId, "%s_%s", r->user.userId, localId);
             cpy(d->ownerId, r->user.userId, sizeof d->ownerId);
             return d;
@@ -171,6 +174,7 @@ static void room_leave(room_t *r, int reason)
     if (!r->joined)
         return;
     audio_left(r);
+    video_left(r);
     user_left(r, reason);
     r->joined = 0;
 }
@@ -179,6 +183,8 @@ static void room_free(room_t *r)
 {
     room_leave(r, 0);
     modules_free_room(r->handle);
+    renders_clear(r->handle, NULL);
+    fake_unbind_room(r->handle);
     for (int i = 0; i < MAX_ROOMS; i++)
         if (g_rooms[i] == r)
             g_rooms[i] = NULL;
@@ -322,7 +328,7 @@ API int avd_room_close(int handle)
         if (room_same(g_rooms[i], r))
             in[n++] = g_rooms[i];
     for (int i = 0; i < n; i++)
-        audio_left(in[i]);
+        audio_left(in[i]), video_left(in[i]);
     for (int i = 0; i < n; i++)
         in[i]->joined = 0;
     for (int i = 0; i < n; i++)

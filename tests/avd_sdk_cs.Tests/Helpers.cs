@@ -52,6 +52,7 @@ namespace avd_sdk_cs.Tests
         AVDUserManager_Callback userCB;
         AVDChat_Callback chatCB;
         AVDAudio_Callback audioCB;
+        AVDVideo_Callback videoCB;
 
         public Peer(string roomId, string userId, string password = "")
         {
@@ -76,6 +77,24 @@ namespace avd_sdk_cs.Tests
             int h = 0;
             CApi.avd_audio_init(handle, ref audioCB, ref h);
             return h;
+        }
+
+        public int video()
+        {
+            int h = 0;
+            CApi.avd_video_init(handle, ref videoCB, ref h);
+            return h;
+        }
+
+        /// <summary>A camera as the app describes one: a local device id.</summary>
+        public static CCamera camera(string id)
+        {
+            Camera cam = new Camera();
+            cam.Init();
+            cam.videodevice.device.id = id;
+            CCamera c = new CCamera();
+            MVideo.convertCCamertFromCamer(ref c, cam);
+            return c;
         }
 
         public int chat()
