@@ -422,8 +422,9 @@ namespace dorritix.avd.imp
         public static extern int avd_updateBoard(int handle, string id, TWhiteboard board);
         [DllImport("avd_sdk", CallingConvention = CallingConvention.Cdecl)]
         public static extern int avd_setBackground(int handle, string id, string filepathname, int timeout);
+        // 颜色分量 0-255：按 U2 传递，ANSI char 会把 127 以上的值转码
         [DllImport("avd_sdk", CallingConvention = CallingConvention.Cdecl, EntryPoint = "avd_setBackgroundColor")]
-        public static extern int avd_setBackground(int handle, string id, char r, char g, char b, char a);
+        public static extern int avd_setBackground(int handle, string id, [MarshalAs(UnmanagedType.U2)] char r, [MarshalAs(UnmanagedType.U2)] char g, [MarshalAs(UnmanagedType.U2)] char b, [MarshalAs(UnmanagedType.U2)] char a);
         [DllImport("avd_sdk", CallingConvention = CallingConvention.Cdecl)]
         public static extern int avd_setWidth(int handle, string id, int width);
         [DllImport("avd_sdk", CallingConvention = CallingConvention.Cdecl)]

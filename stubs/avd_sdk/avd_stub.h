@@ -128,6 +128,23 @@ typedef struct
     int32_t type;
 } CCamera;
 
+typedef struct
+{
+    uint8_t r, g, b, a;
+} TColor;
+
+typedef struct
+{
+    TColor clr;
+    char boardId[128];
+    char ownId[40];
+    char title[128];
+    char description[128];
+    char filenamebkg[128];
+    uint32_t width, height, displayheight, displaywidth, wndid, parentid;
+    uint8_t toolbar, usetoolbarimg;
+} TWhiteboard;
+
 /* callback structs (AVDTypes.cs, namespace imp) */
 typedef struct
 {
@@ -211,6 +228,29 @@ typedef struct
 
 typedef struct
 {
+    void (*onScreenStatusNotify)(int h, int status, const char *fromId);
+    void (*onScreenDataNotify)(int h, int level, const char *description, const char *fromId);
+    void (*onPublishScreenNotify)(int h, CScreenWindow *win);
+    void (*onUnpublishScreenNotify)(int h, CScreenWindow *win);
+    void (*onSubscribeResult)(int h, int result, const char *deviceId);
+    void (*onUnsubscribeResult)(int h, int result, const char *deviceId);
+    void (*onPublishScreenResult)(int h, int result, const char *deviceId);
+    void (*onUnpublishScreenResult)(int h, int result, const char *deviceId);
+} AVDScreen_Callback;
+
+typedef struct
+{
+    void (*onCreateBoardNotify)(int h, TWhiteboard board);
+    void (*onRemoveBoardNotify)(int h, const char *bid);
+    void (*onUpdateBoardNotify)(int h, TWhiteboard board);
+    void (*onShareBoardNotify)(int h, TWhiteboard board);
+    void (*onCloseBoardNotify)(int h, const char *bid);
+    void *onSaveBmpNotify;
+    void (*onSetBackgroundResult)(int h, const char *bid, int ret, const char *msg, const char *filename);
+} MWhiteBoard_Callback;
+
+typedef struct
+{
     int (*onStart)(void);
     void (*onStop)(void);
 } AVDFakeVideo_Callback;
@@ -270,6 +310,15 @@ typedef struct
     char description[128];
 } stream_t;
 
+#define MAX_BOARDS 16
+
+typedef struct
+{
+    int used;
+    int shared;
+    TWhiteboard board;
+} board_t;
+
 /* a room scheduled on the server */
 typedef struct
 {
@@ -279,10 +328,12 @@ typedef struct
     histmsg_t *history;            /* ring of MAX_HISTORY, allocated with the first message */
     int historyCount, historyNext;
     stream_t streams[MAX_STREAMS];
+    board_t boards[MAX_BOARDS];
+    unsigned boardSeq;
 } srvroom_t;
 
 /* a module handle bound to a room handle (usermanager, chat, audio, ...) */
-enum { K_USER = 1, K_CHAT, K_AUDIO, K_AUDIODEVICE, K_AUDIOEXPORT, K_VIDEO, K_VIDEODEVICE };
+enum { K_USER = 1, K_CHAT, K_AUDIO, K_AUDIODEVICE, K_AUDIOEXPORT, K_VIDEO, K_VIDEODEVICE, K_SCREEN, K_BOARD };
 
 #define MAX_SUBS 16
 
@@ -302,6 +353,8 @@ typedef struct
         AVDAudioDevice_Callback audiodevice;
         Audioexport_Callback audioexport;
         AVDVideo_Callback video;
+        AVDScreen_Callback screen;
+        MWhiteBoard_Callback board;
     } cb;
 } module_t;
 
@@ -349,6 +402,7 @@ int sub_remove(module_t *m, const char *id);
 void subs_drop(room_t *r, int kind, const char *id);
 void audio_left(room_t *r);
 void video_left(room_t *r);
+void screen_left(room_t *r);
 
 /* the last frame of a camera or screen: raw, or encoded when format is the codec's fourcc */
 typedef struct

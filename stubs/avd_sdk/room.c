@@ -175,6 +175,7 @@ static void room_leave(room_t *r, int reason)
         return;
     audio_left(r);
     video_left(r);
+    screen_left(r);
     user_left(r, reason);
     r->joined = 0;
 }
@@ -328,7 +329,7 @@ API int avd_room_close(int handle)
         if (room_same(g_rooms[i], r))
             in[n++] = g_rooms[i];
     for (int i = 0; i < n; i++)
-        audio_left(in[i]), video_left(in[i]);
+        audio_left(in[i]), video_left(in[i]), screen_left(in[i]);
     for (int i = 0; i < n; i++)
         in[i]->joined = 0;
     for (int i = 0; i < n; i++)

@@ -53,6 +53,8 @@ namespace avd_sdk_cs.Tests
         AVDChat_Callback chatCB;
         AVDAudio_Callback audioCB;
         AVDVideo_Callback videoCB;
+        AVDScreen_Callback screenCB;
+        MWhiteBoard_Callback boardCB;
 
         public Peer(string roomId, string userId, string password = "")
         {
@@ -83,6 +85,20 @@ namespace avd_sdk_cs.Tests
         {
             int h = 0;
             CApi.avd_video_init(handle, ref videoCB, ref h);
+            return h;
+        }
+
+        public int screen()
+        {
+            int h = 0;
+            CApi.avd_screen_init(handle, ref screenCB, ref h);
+            return h;
+        }
+
+        public int board()
+        {
+            int h = 0;
+            CApi.avd_whitebord_init(handle, ref boardCB, ref h);
             return h;
         }
 
