@@ -28,10 +28,10 @@ namespace dorritix.avd.imp
     public delegate void imp_onUserUpdateNotify(int handle, ref User user);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    public delegate void imp_record_audioStreamOut(string recorderId, UInt64 timestamp_ns, Int32 sampleRate, Int32 channels, bool isKeyFrame, byte[] data, UInt32 len);
+    public delegate void imp_record_audioStreamOut(string recorderId, UInt64 timestamp_ns, Int32 sampleRate, Int32 channels, bool isKeyFrame, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 6)] byte[] data, UInt32 len);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    public delegate void imp_record_videoStreamOut(string recorderId, UInt64 timestamp_ns, Int32 w, Int32 h, bool isKeyFrame, byte[] data, UInt32 len);
+    public delegate void imp_record_videoStreamOut(string recorderId, UInt64 timestamp_ns, Int32 w, Int32 h, bool isKeyFrame, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 6)] byte[] data, UInt32 len);
 
 
 

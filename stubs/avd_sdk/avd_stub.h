@@ -333,7 +333,7 @@ typedef struct
 } srvroom_t;
 
 /* a module handle bound to a room handle (usermanager, chat, audio, ...) */
-enum { K_USER = 1, K_CHAT, K_AUDIO, K_AUDIODEVICE, K_AUDIOEXPORT, K_VIDEO, K_VIDEODEVICE, K_SCREEN, K_BOARD };
+enum { K_USER = 1, K_CHAT, K_AUDIO, K_AUDIODEVICE, K_AUDIOEXPORT, K_VIDEO, K_VIDEODEVICE, K_SCREEN, K_BOARD, K_LOCALRECORD };
 
 #define MAX_SUBS 16
 
@@ -417,6 +417,7 @@ int render_exists(int render);
 void render_show(int render, int room, const char *deviceId);
 void renders_clear(int room, const char *deviceId);
 const frame_t *frame_of(room_t *owner, const char *localId);
+void record_frame(room_t *owner, const char *localId, const frame_t *frame);
 int fake_bind(int capturer, int room, const char *localId);
 void fake_unbind_room(int room);
 

@@ -125,6 +125,8 @@ static void frame_out(capturer_t *c)
                                           || (v->room == 0 && strcmp(v->deviceId, published) == 0)))
             frame_set(&v->frame, c->frame.format, c->frame.width, c->frame.height, c->frame.data, c->frame.len);
     }
+    if (*published)
+        record_frame(owner, c->localId, &c->frame);
 }
 
 #define FOURCC(a, b, c, d) ((uint32_t)(a) | ((uint32_t)(b) << 8) | ((uint32_t)(c) << 16) | ((uint32_t)(d) << 24))

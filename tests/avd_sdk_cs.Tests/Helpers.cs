@@ -34,6 +34,19 @@ namespace avd_sdk_cs.Tests
             return room;
         }
 
+        protected readonly FakeVideo fake = new FakeVideo();
+        protected AVDFakeVideo_Callback fakeCB = new AVDFakeVideo_Callback { onStart = () => true, onStop = () => { } };
+
+        /// <summary>A fake capturer publishing the room's camera id as &lt;userId&gt;_id.</summary>
+        protected int publishFake(Room room, string id, uint fourcc)
+        {
+            int capturer = 0;
+            Assert.Equal(0, fake.fakeVideoCapturer_create(ref capturer, fourcc, 0, ref fakeCB));
+            CCamera cam = Peer.camera(id);
+            Assert.Equal(0, fake.video_publishLocalCameraWithFakeCapturer(MVideo.getVideo(room).getMvideoHandle(), ref cam, capturer));
+            return capturer;
+        }
+
         public void Dispose()
         {
             if (engine.isWorking())

@@ -170,13 +170,10 @@ namespace avd_sdk_cs.Tests
         public void EncodedFramesOfAPublishedFakeCameraShowInMediaStats()
         {
             Room room = joined();
-            var fake = new FakeVideo();
-            int capturer = 0, stopped = 0;
-            AVDFakeVideo_Callback cb = new AVDFakeVideo_Callback { onStart = () => true, onStop = () => stopped++ };
-            fake.fakeVideoCapturer_create(ref capturer, VideoFormat.FOURCC_H264, 0, ref cb);
-            CCamera cam = Peer.camera("fake0");
+            int stopped = 0;
+            fakeCB.onStop = () => stopped++;
+            int capturer = publishFake(room, "fake0", VideoFormat.FOURCC_H264);
 
-            Assert.Equal(0, fake.video_publishLocalCameraWithFakeCapturer(MVideo.getVideo(room).getMvideoHandle(), ref cam, capturer));
             Assert.Equal(0, fake.fakeVideoCapturer_inputEncodedFrame(capturer, 0, 320, 240, new byte[100], 100));
             MediaStats stats = room.getMediaStats("me_fake0");
             Assert.Equal("H264", stats.codec_name);
