@@ -119,18 +119,12 @@ static int mic_close(room_t *r)
 
 API int avd_audio_init(int room, AVDAudio_Callback *cb, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_AUDIO, room, cb, sizeof *cb);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_AUDIO, room, cb, sizeof *cb, handle);
 }
 
 API int avd_audio_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_AUDIO));
+    return module_free(handle, K_AUDIO);
 }
 
 API int avd_audio_openMicrophone(int handle)
@@ -329,17 +323,12 @@ API int avd_audiodevice_init(int audioHandle, AVDAudioDevice_Callback *cb, int *
 {
     avd_lock();
     module_t *a = module_get(audioHandle, K_AUDIO);
-    module_t *m = a ? module_new(K_AUDIODEVICE, a->room, cb, sizeof *cb) : NULL;
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    RET(module_init(K_AUDIODEVICE, a ? a->room : 0, cb, sizeof *cb, handle));
 }
 
 API int avd_audiodevice_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_AUDIODEVICE));
+    return module_free(handle, K_AUDIODEVICE);
 }
 
 static int device(const char *id, CDevice *out)
@@ -466,18 +455,12 @@ API int avd_audiodevice_stopVoice(int handle) { (void)handle; return 0; }
 
 API int avd_Audioexport_init(int room, Audioexport_Callback *cb, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_AUDIOEXPORT, room, cb, sizeof *cb);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_AUDIOEXPORT, room, cb, sizeof *cb, handle);
 }
 
 API int avd_Audioexport_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_AUDIOEXPORT));
+    return module_free(handle, K_AUDIOEXPORT);
 }
 
 API int avd_Audioexport_selectUser4Export(int handle, const char *userId, int freq, int channels)

@@ -379,7 +379,7 @@ room_t *room_find_user(const char *roomId, const char *userId);
 room_t *room_at(int i);
 void rooms_destroy_all(void);
 
-module_t *module_new(int kind, int room, const void *cb, size_t cbsize);
+int module_init(int kind, int room, const void *cb, size_t cbsize, int *handle);
 module_t *module_get(int handle, int kind);
 int module_free(int handle, int kind);
 module_t *module_at(int i);

@@ -14,18 +14,12 @@ static room_t *chat_room(int handle)
 
 API int avd_chat_init(int room, AVDChat_Callback *cb, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_CHAT, room, cb, sizeof *cb);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_CHAT, room, cb, sizeof *cb, handle);
 }
 
 API int avd_chat_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_CHAT));
+    return module_free(handle, K_CHAT);
 }
 
 /* keeps the message in the room's history (the last MAX_HISTORY) */

@@ -88,12 +88,7 @@ static int create(int handle, const char *id, FILE *file, const AVDmlocalrecord_
 
 API int avd_localrecord_init(int room, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_LOCALRECORD, room, NULL, 0);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_LOCALRECORD, room, NULL, 0, handle);
 }
 
 API int avd_localrecord_uninit(int handle)

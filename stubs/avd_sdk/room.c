@@ -38,23 +38,23 @@ room_t *room_find_user(const char *roomId, const char *userId)
 
 module_t *module_at(int i) { return g_modules[i].handle ? &g_modules[i] : NULL; }
 
-module_t *module_new(int kind, int room, const void *cb, size_t cbsize)
+/* a new module handle of that kind on the room handle, its callbacks copied */
+int module_init(int kind, int room, const void *cb, size_t cbsize, int *handle)
 {
-    if (!room_get(room))
-        return NULL;
-    for (int i = 0; i < MAX_MODULES; i++)
+    avd_lock();
+    for (int i = 0; room_get(room) && i < MAX_MODULES; i++)
         if (!g_modules[i].handle)
         {
             module_t *m = &g_modules[i];
             memset(m, 0, sizeof *m);
-            m->handle = new_handle();
+            m->handle = *handle = new_handle();
             m->kind = kind;
             m->room = room;
             if (cb)
                 memcpy(&m->cb, cb, cbsize);
-            return m;
+            RET(0);
         }
-    return NULL;
+    RET(Err_Invalid_Arg);
 }
 
 module_t *module_get(int handle, int kind)
@@ -76,11 +76,12 @@ room_t *room_of(int handle)
 
 int module_free(int handle, int kind)
 {
+    avd_lock();
     module_t *m = module_get(handle, kind);
     if (!m)
-        return Err_Not_Found;
+        RET(Err_Not_Found);
     m->handle = 0;
-    return 0;
+    RET(0);
 }
 
 void modules_free_room(int room)

@@ -132,18 +132,12 @@ static int unpublish(module_t *self, room_t *r)
 
 API int avd_screen_init(int room, AVDScreen_Callback *cb, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_SCREEN, room, cb, sizeof *cb);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_SCREEN, room, cb, sizeof *cb, handle);
 }
 
 API int avd_screen_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_SCREEN));
+    return module_free(handle, K_SCREEN);
 }
 
 API int avd_screen_publishScreen(int handle, const CScreenWindow *win)

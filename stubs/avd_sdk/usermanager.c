@@ -25,18 +25,12 @@ void user_left(room_t *r, int reason)
 
 API int avd_usermanager_init(int room, AVDUserManager_Callback *cb, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_USER, room, cb, sizeof *cb);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_USER, room, cb, sizeof *cb, handle);
 }
 
 API int avd_usermanager_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_USER));
+    return module_free(handle, K_USER);
 }
 
 static room_t *self_of(int handle)

@@ -173,18 +173,12 @@ void video_left(room_t *r)
 
 API int avd_video_init(int room, AVDVideo_Callback *cb, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_VIDEO, room, cb, sizeof *cb);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_VIDEO, room, cb, sizeof *cb, handle);
 }
 
 API int avd_video_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_VIDEO));
+    return module_free(handle, K_VIDEO);
 }
 
 static int preview(int handle, const char *localId, int render)
@@ -476,17 +470,12 @@ API int avd_videodevice_init(int videoHandle, AVDVideoDevice_Callback *cb, int *
 {
     avd_lock();
     module_t *v = module_get(videoHandle, K_VIDEO);
-    module_t *m = v ? module_new(K_VIDEODEVICE, v->room, cb, sizeof *cb) : NULL;
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    RET(module_init(K_VIDEODEVICE, v ? v->room : 0, cb, sizeof *cb, handle));
 }
 
 API int avd_videodevice_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_VIDEODEVICE));
+    return module_free(handle, K_VIDEODEVICE);
 }
 
 API uint32_t avd_videodevice_getLocalCameraCount(int handle)

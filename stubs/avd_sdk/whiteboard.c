@@ -49,18 +49,12 @@ static void notify(room_t *r, int what, const TWhiteboard *board, const char *bi
 
 API int avd_whitebord_init(int room, MWhiteBoard_Callback *cb, int *handle)
 {
-    avd_lock();
-    module_t *m = module_new(K_BOARD, room, cb, sizeof *cb);
-    if (!m)
-        RET(Err_Invalid_Arg);
-    *handle = m->handle;
-    RET(0);
+    return module_init(K_BOARD, room, cb, sizeof *cb, handle);
 }
 
 API int avd_whitebord_uninit(int handle)
 {
-    avd_lock();
-    RET(module_free(handle, K_BOARD));
+    return module_free(handle, K_BOARD);
 }
 
 API int avd_createBoard(int handle, TWhiteboard *board)
