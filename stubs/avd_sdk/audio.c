@@ -45,13 +45,10 @@ static void level_notify(module_t *m)
 /* the set of users publishing audio in r's room changed */
 static void publishers_changed(room_t *r)
 {
-    for (int i = 0; i < MAX_MODULES; i++)
-    {
-        module_t *m = module_at(i);
-        room_t *o = m && m->kind == K_AUDIO && m->flag ? room_get(m->room) : NULL;
-        if (o && (o == r || room_same(o, r)))
+    module_t *m;
+    FOR_ALL(m, K_AUDIO, r)
+        if (m->flag)
             level_notify(m);
-    }
 }
 
 static void mic_status(room_t *r, int status)

@@ -262,6 +262,17 @@ enum { ds_none = 0, ds_ready, ds_published, ds_muted };
 #define ST_CAMERA_ON 0x10000000u
 #define ST_SCREEN_ON 0x02000000u
 
+/* a kept option (EngineOption or RoomOption) */
+typedef struct
+{
+    int used;
+    int type;
+    char value[256];
+} option_t;
+
+int option_set(option_t *table, int n, int type, const char *value);
+int option_get(const option_t *table, int n, int type, char *buf, uint32_t *len);
+
 #define MAX_ROOM_OPTIONS 16
 
 /* a room handle: one client of a room */
@@ -280,7 +291,7 @@ typedef struct
     int speakerMuted;
     int statsOn;
     NetworkStats stats;
-    struct { int used; int type; char value[256]; } options[MAX_ROOM_OPTIONS];
+    option_t options[MAX_ROOM_OPTIONS];
 } room_t;
 
 #define MAX_APPDATA 32
@@ -385,6 +396,11 @@ int module_free(int handle, int kind);
 module_t *module_at(int i);
 void modules_free_room(int room);
 
+/* every module of kind k on self or on a room handle joined to the same room */
+#define FOR_ALL(m, k, self) \
+    for (int i_ = 0; i_ < MAX_MODULES; i_++) \
+        if (((m) = module_at(i_)) && (m)->kind == (k) && (room_get((m)->room) == (self) || room_same(room_get((m)->room), (self))))
+
 /* every module of kind k on another room handle joined to the same room as self */
 #define FOR_OTHERS(m, k, self) \
     for (int i_ = 0; i_ < MAX_MODULES; i_++) \
@@ -393,6 +409,7 @@ void modules_free_room(int room);
 void count_sent(room_t *r, uint32_t len);
 void count_received(room_t *r, uint32_t len);
 stream_t *stream_find(room_t *r, const char *deviceId);
+stream_t *stream_at(room_t *r, int kind, const char *owner, int n);
 stream_t *stream_add(room_t *r, int kind, const char *localId);
 void stream_remove(room_t *r, const char *deviceId);
 module_t *module_of(room_t *r, int kind);

@@ -16,7 +16,7 @@ static srvroom_t g_srvrooms[MAX_SRVROOMS];
 static unsigned g_roomSeq;
 
 #define MAX_OPTIONS 64
-static struct { int used; int type; char value[256]; } g_options[MAX_OPTIONS];
+static option_t g_options[MAX_OPTIONS];
 
 #define FUNCTIONS (0x1 | 0x2 | 0x4 | 0x8 | 0x10 | 0x40 | 0x80 | 0x10000 | 0x20000 | 0x01000000)
 
@@ -129,39 +129,45 @@ API int avd_engine_getFunctions(void) { return FUNCTIONS; }
 
 API int avd_engine_hasFunction(int ft) { return ft != 0 && (FUNCTIONS & ft) == ft; }
 
+int option_set(option_t *table, int n, int type, const char *value)
+{
+    int slot = -1;
+    for (int i = 0; i < n && slot < 0; i++)
+        if (table[i].used && table[i].type == type)
+            slot = i;
+    for (int i = 0; i < n && slot < 0; i++)
+        if (!table[i].used)
+            slot = i;
+    if (slot < 0)
+        return Err_Failure;
+    table[slot].used = 1;
+    table[slot].type = type;
+    cpy(table[slot].value, value, sizeof table[slot].value);
+    return 0;
+}
+
+int option_get(const option_t *table, int n, int type, char *buf, uint32_t *len)
+{
+    for (int i = 0; i < n; i++)
+        if (table[i].used && table[i].type == type)
+        {
+            cpy(buf, table[i].value, *len);
+            *len = (uint32_t)strlen(buf);
+            return 0;
+        }
+    return Err_Not_Found;
+}
+
 API int avd_engine_setOption2(int type, const char *value)
 {
     avd_lock();
-    int free_ = -1;
-    for (int i = 0; i < MAX_OPTIONS; i++)
-    {
-        if (g_options[i].used && g_options[i].type == type)
-        {
-            cpy(g_options[i].value, value, sizeof g_options[i].value);
-            RET(0);
-        }
-        if (!g_options[i].used && free_ < 0)
-            free_ = i;
-    }
-    if (free_ < 0)
-        RET(Err_Failure);
-    g_options[free_].used = 1;
-    g_options[free_].type = type;
-    cpy(g_options[free_].value, value, sizeof g_options[free_].value);
-    RET(0);
+    RET(option_set(g_options, MAX_OPTIONS, type, value));
 }
 
 API int avd_engine_getOption2(int type, char *buf, uint32_t *size)
 {
     avd_lock();
-    for (int i = 0; i < MAX_OPTIONS; i++)
-        if (g_options[i].used && g_options[i].type == type)
-        {
-            cpy(buf, g_options[i].value, *size);
-            *size = (uint32_t)strlen(buf);
-            RET(0);
-        }
-    RET(Err_Not_Found);
+    RET(option_get(g_options, MAX_OPTIONS, type, buf, size));
 }
 
 API int avd_engine_scheduleRoom(uint32_t *callId, RoomInfo *info)

@@ -143,6 +143,19 @@ stream_t *stream_find(room_t *r, const char *deviceId)
     return NULL;
 }
 
+/* the n-th device of that kind published in r's room, by owner or by anyone (owner NULL) */
+stream_t *stream_at(room_t *r, int kind, const char *owner, int n)
+{
+    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
+    for (int i = 0; s && i < MAX_STREAMS; i++)
+    {
+        stream_t *d = &s->streams[i];
+        if (d->used && d->kind == kind && (!owner || strcmp(d->ownerId, owner) == 0) && n-- == 0)
+            return d;
+    }
+    return NULL;
+}
+
 /* publishes r's local device localId as <userId>_<localId> */
 stream_t *stream_add(room_t *r, int kind, const char *localId)
 {
@@ -482,35 +495,14 @@ API int avd_room_setOption2(int handle, int type, const char *value)
 {
     avd_lock();
     room_t *r = room_get(handle);
-    if (!r)
-        RET(Err_Invalid_Arg);
-    int slot = -1;
-    for (int i = 0; i < MAX_ROOM_OPTIONS && slot < 0; i++)
-        if (r->options[i].used && r->options[i].type == type)
-            slot = i;
-    for (int i = 0; i < MAX_ROOM_OPTIONS && slot < 0; i++)
-        if (!r->options[i].used)
-            slot = i;
-    if (slot < 0)
-        RET(Err_Failure);
-    r->options[slot].used = 1;
-    r->options[slot].type = type;
-    cpy(r->options[slot].value, value, sizeof r->options[slot].value);
-    RET(0);
+    RET(r ? option_set(r->options, MAX_ROOM_OPTIONS, type, value) : Err_Invalid_Arg);
 }
 
 API int avd_room_getOption2(int handle, int type, char *buf, uint32_t *len)
 {
     avd_lock();
     room_t *r = room_get(handle);
-    for (int i = 0; r && i < MAX_ROOM_OPTIONS; i++)
-        if (r->options[i].used && r->options[i].type == type)
-        {
-            cpy(buf, r->options[i].value, *len);
-            *len = (uint32_t)strlen(buf);
-            RET(0);
-        }
-    RET(Err_Not_Found);
+    RET(r ? option_get(r->options, MAX_ROOM_OPTIONS, type, buf, len) : Err_Not_Found);
 }
 
 void count_sent(room_t *r, uint32_t len)

@@ -44,19 +44,6 @@ static room_t *screen_room(int handle)
     return r && r->joined ? r : NULL;
 }
 
-/* the n-th screen published in r's room, by owner or in all (owner NULL) */
-static stream_t *screen_at(room_t *r, const char *owner, int n)
-{
-    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
-    for (int i = 0; s && i < MAX_STREAMS; i++)
-    {
-        stream_t *d = &s->streams[i];
-        if (d->used && d->kind == S_SCREEN && (!owner || strcmp(d->ownerId, owner) == 0) && n-- == 0)
-            return d;
-    }
-    return NULL;
-}
-
 static void screen_end(room_t *r, stream_t *d, int notify)
 {
     CScreenWindow w;
@@ -77,7 +64,7 @@ static void screen_end(room_t *r, stream_t *d, int notify)
 
 void screen_left(room_t *r)
 {
-    stream_t *d = screen_at(r, r->user.userId, 0);
+    stream_t *d = stream_at(r, S_SCREEN, r->user.userId, 0);
     if (d)
         screen_end(r, d, 0);
     r->user.status &= ~ST_SCREEN_ON;
@@ -90,7 +77,7 @@ static int publish(module_t *self, room_t *r, const char *winId)
 {
     int i = window_index(winId);
     stream_t *d = NULL;
-    int result = i < 0 ? Err_Not_Found : screen_at(r, r->user.userId, 0) ? Err_Duplicate_Publish : 0;
+    int result = i < 0 ? Err_Not_Found : stream_at(r, S_SCREEN, r->user.userId, 0) ? Err_Duplicate_Publish : 0;
     if (!result && !(d = stream_add(r, S_SCREEN, winId)))
         result = Err_Failure;
     if (d)
@@ -115,7 +102,7 @@ static int publish(module_t *self, room_t *r, const char *winId)
 
 static int unpublish(module_t *self, room_t *r)
 {
-    stream_t *d = screen_at(r, r->user.userId, 0);
+    stream_t *d = stream_at(r, S_SCREEN, r->user.userId, 0);
     char deviceId[256] = "";
     if (d)
     {
@@ -159,7 +146,7 @@ API int avd_screen_swithToScreen(int handle, const char *winId)
     avd_lock();
     room_t *r = screen_room(handle);
     module_t *m = module_get(handle, K_SCREEN);
-    if (!r || !screen_at(r, r->user.userId, 0))
+    if (!r || !stream_at(r, S_SCREEN, r->user.userId, 0))
         RET(Err_Wrong_Status);
     if (window_index(winId) < 0)
         RET(Err_Not_Found);
@@ -194,7 +181,7 @@ API int avd_screen_getPublishedScreenCount(int handle)
     avd_lock();
     room_t *r = screen_room(handle);
     int n = 0;
-    while (screen_at(r, NULL, n))
+    while (stream_at(r, S_SCREEN, NULL, n))
         n++;
     RET(n);
 }
@@ -202,7 +189,7 @@ API int avd_screen_getPublishedScreenCount(int handle)
 API int avd_screen_getPublishedScreen(int handle, uint32_t index, CScreenWindow *win)
 {
     avd_lock();
-    stream_t *d = screen_at(screen_room(handle), NULL, (int)index);
+    stream_t *d = stream_at(screen_room(handle), S_SCREEN, NULL, (int)index);
     if (!d)
         RET(Err_Invalid_Arg);
     to_window(d, win);

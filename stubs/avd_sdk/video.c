@@ -62,17 +62,9 @@ static stream_t *own_camera(room_t *r, const char *id)
     return d && d->kind == S_CAMERA ? d : NULL;
 }
 
-/* the n-th camera published in r's room, by owner or in all (owner NULL) */
 static stream_t *camera_at(room_t *r, const char *owner, uint32_t n)
 {
-    srvroom_t *s = r && r->joined ? srvroom_find(r->roomId) : NULL;
-    for (int i = 0; s && i < MAX_STREAMS; i++)
-    {
-        stream_t *d = &s->streams[i];
-        if (d->used && d->kind == S_CAMERA && (!owner || strcmp(d->ownerId, owner) == 0) && n-- == 0)
-            return d;
-    }
-    return NULL;
+    return stream_at(r, S_CAMERA, owner, (int)n);
 }
 
 static uint32_t camera_count(room_t *r, const char *owner)

@@ -27,12 +27,9 @@ static board_t *board_find(room_t *r, const char *id)
 /* every whiteboard joined to r's room, r's own too, hears of the board */
 static void notify(room_t *r, int what, const TWhiteboard *board, const char *bid)
 {
-    for (int i = 0; i < MAX_MODULES; i++)
+    module_t *m;
+    FOR_ALL(m, K_BOARD, r)
     {
-        module_t *m = module_at(i);
-        room_t *o = m && m->kind == K_BOARD ? room_get(m->room) : NULL;
-        if (!o || !(o == r || room_same(o, r)))
-            continue;
         MWhiteBoard_Callback *cb = &m->cb.board;
         if (board && what == B_CREATE && cb->onCreateBoardNotify)
             cb->onCreateBoardNotify(m->handle, *board);
