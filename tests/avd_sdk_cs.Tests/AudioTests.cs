@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -20,7 +21,7 @@ namespace avd_sdk_cs.Tests
             var levels = new List<string>();
             audio.onMicrophoneStatusNotify += (s, id) => notes.Add(s + " " + id);
             audio.onSubscribeResult += (r, uid) => notes.Add("sub " + r + " " + uid);
-            audio.onAudioLevelMonitorNotify += (ref AudioInfo info) => levels.Add(string.Join(",", info.userids.Select(u => u.TrimEnd('\0'))));
+            audio.onAudioLevelMonitorNotify += (ref AudioInfo info) => levels.Add(string.Join(",", info.userids));
             Assert.Equal(0, audio.monitorAudioLevel());
 
             Assert.Equal(0, CApi.avd_audio_openMicrophone(peerAudio));
@@ -30,7 +31,7 @@ namespace avd_sdk_cs.Tests
             Assert.Equal(new[] { "ds_published peer_mic0", "sub 0 peer" }, notes);
             Assert.Equal(new[] { "peer" }, audio.getSubAudioUsers().Select(u => u.userId));
             Assert.True(audio.isAudioSubscribed("peer"));
-            Assert.Equal(new[] { "", "peer" }, levels);
+            Assert.Equal(new[] { "", "peer" }, levels, StringComparer.Ordinal);
 
             Assert.Equal(0, CApi.avd_audio_closeMicrophone(peerAudio));
             Assert.Empty(audio.getSubAudioUsers());

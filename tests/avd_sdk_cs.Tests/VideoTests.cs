@@ -81,7 +81,7 @@ namespace avd_sdk_cs.Tests
             Assert.Equal(0, video.publishLocalCameraAsync());
             Assert.Equal(0, video.updateCameraData("me_camera0", 2, "podium"));
             Assert.Null(data);
-            Assert.Equal("podium", video.getPublishedCameras().Single(c => c.videodevice.device.id == "me_camera0").videodevice.description.TrimEnd('\0'));
+            Assert.Equal("podium", video.getPublishedCameras().Single(c => c.videodevice.device.id == "me_camera0").videodevice.description);
             Assert.Equal(ErrorCode.Err_Invalid_Arg, video.setVideoBitrate("me_camera0", 900, 100));
             Assert.Equal(0, video.remotecmdUnpublishCamera("peer_camera0"));
             Assert.False(video.isCameraPublished("peer_camera0"));

@@ -172,7 +172,7 @@ namespace dorritix.avd
             {
                 count = (uint)all_max_item;
             }
-            List<cMessage> all = getPublicHistoryMessageInner(true, getIndex, (uint)once_max_item);
+            List<cMessage> all = getPublicHistoryMessageInner(latest, getIndex, (uint)once_max_item);
             getcount = all.Count();
             if (getcount > count)
             {
@@ -182,7 +182,7 @@ namespace dorritix.avd
             getIndex = getIndex + (uint)getcount;
             while (getcount > 0 && getIndex - beginIndex < count)
             {
-                List<cMessage> one = getPublicHistoryMessageInner(true, getIndex, (uint)once_max_item);
+                List<cMessage> one = getPublicHistoryMessageInner(latest, getIndex, (uint)once_max_item);
                 getcount = one.Count();
                 getIndex = getIndex + (uint)getcount;
                 if (all.Count() >= count)
@@ -211,7 +211,7 @@ namespace dorritix.avd
             {
                 count = (uint)all_max_item;
             }
-            List<cMessage> all = getPrivateHistoryMessageInner(userId, true, getIndex, (uint)once_max_item);
+            List<cMessage> all = getPrivateHistoryMessageInner(userId, latest, getIndex, (uint)once_max_item);
             getcount = all.Count();
             if (getcount > count)
             {
@@ -222,7 +222,7 @@ namespace dorritix.avd
             getIndex = getIndex + (uint)getcount;
             while (getcount > 0 && getIndex - beginIndex < count)
             {
-                List<cMessage> one = getPrivateHistoryMessageInner(userId, true, getIndex, (uint)once_max_item);
+                List<cMessage> one = getPrivateHistoryMessageInner(userId, latest, getIndex, (uint)once_max_item);
                 getcount = one.Count();
                 getIndex = getIndex + (uint)getcount;
                 if (all.Count() >= count)

@@ -87,7 +87,7 @@ namespace dorritix.avd
         public static string GetDefaultString(byte[] utf8String)
         {
             //将utf8字符数组转换为字符串
-            string str = System.Text.Encoding.UTF8.GetString(utf8String);
+            string str = Utils.GetUtf8String(utf8String);
 
             return str;
         }
