@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native AVD SDK and its server: microphone, speaker and audio
- * subscriptions (J8), the machine's audio devices (J9) and audio export (J10).
+ * subscriptions, the machine's audio devices and audio export.
  * No sound is captured or played: levels are 0 and exported frames are silence.
  */
 #include <stdlib.h>
@@ -314,7 +314,7 @@ API int avd_audio_ismonitorAudioLevel(int handle)
     RET(m && m->flag);
 }
 
-/* audio devices (J9) */
+/* audio devices */
 
 API int avd_audiodevice_init(int audioHandle, AVDAudioDevice_Callback *cb, int *handle)
 {
@@ -448,7 +448,7 @@ API int avd_audiodevice_playVoice(int handle, const char *file, int loop)
 
 API int avd_audiodevice_stopVoice(int handle) { (void)handle; return 0; }
 
-/* audio export (J10) */
+/* audio export */
 
 API int avd_Audioexport_init(int room, Audioexport_Callback *cb, int *handle)
 {

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK and its server: chat and the room's message history (J7).
+ * Stand-in for the native AVD SDK and its server: chat and the room's message history.
  */
 #include <stdlib.h>
 #include <time.h>

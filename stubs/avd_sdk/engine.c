@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK and its server: the engine and the server's rooms (J1, J2).
+ * Stand-in for the native AVD SDK and its server: the engine and the server's rooms.
  */
 #define _GNU_SOURCE
 #include <pthread.h>

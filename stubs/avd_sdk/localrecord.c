@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK: local recording (J17). A recorder writes what it
+ * Stand-in for the native AVD SDK: local recording. A recorder writes what it
  * records, raw, to its file, or hands it to its stream-out callbacks: the frames of its
  * selected camera or screen, and one 10 ms frame of silence for selected audio.
  */

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK's server: server recording (J18). Records are kept by
+ * Stand-in for the native AVD SDK's server: server recording. Records are kept by
  * the server with their status, times and url; no media is stored.
  */
 #include <stdio.h>

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK: video renders (J14) and fake video capturers (J15).
+ * Stand-in for the native AVD SDK: video renders and fake video capturers.
  * Nothing is drawn: a render keeps the last frame it was shown, raw, for captureImage.
  */
 #include <stdio.h>

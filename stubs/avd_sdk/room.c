@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK and its server: room handles, joining and leaving (J3),
+ * Stand-in for the native AVD SDK and its server: room handles, joining and leaving,
  * and the table of module handles bound to a room handle.
  */
 #include <stdio.h>
@@ -414,7 +414,7 @@ API int avd_room_getRoomInfo(int handle, RoomInfo *info)
     RET(0);
 }
 
-/* room state (J4) */
+/* room state */
 
 static void notify_room(room_t *r, int status, const char *key, const char *value)
 {
@@ -541,7 +541,7 @@ API int avd_room_getRoomStats(int handle, RoomStats *stats)
     RET(0);
 }
 
-/* data channel (J5) */
+/* data channel */
 
 API int avd_room_sendPublicData(int handle, const void *data, uint32_t len)
 {

@@ -1,6 +1,6 @@
 /*
- * Stand-in for the native AVD SDK and its server: screen sharing (J13) and the screen
- * recorder (J19). The screens are two fixed windows; nothing is captured.
+ * Stand-in for the native AVD SDK and its server: screen sharing and the screen
+ * recorder. The screens are two fixed windows; nothing is captured.
  */
 #include <stdio.h>
 #include "avd_stub.h"
@@ -297,7 +297,7 @@ API int avd_screen_setAnnotationBarPosition(int handle, int x, int y)
     RET(module_get(handle, K_SCREEN) ? 0 : Err_Wrong_Status);
 }
 
-/* the screen recorder (J19): its file is created and stays empty, there is no screen to capture */
+/* the screen recorder: its file is created and stays empty, there is no screen to capture */
 
 #define MAX_RECORDERS 8
 static struct { int handle; char file[512]; int started, paused; } g_recorders[MAX_RECORDERS];

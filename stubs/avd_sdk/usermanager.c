@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK and its server: the participants of a room (J6).
+ * Stand-in for the native AVD SDK and its server: the participants of a room.
  */
 #include "avd_stub.h"
 

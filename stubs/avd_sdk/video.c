@@ -1,6 +1,6 @@
 /*
- * Stand-in for the native AVD SDK and its server: camera video (J11) and the machine's
- * cameras (J12). Cameras capture nothing; a fake capturer's frames stand for theirs.
+ * Stand-in for the native AVD SDK and its server: camera video and the machine's
+ * cameras. Cameras capture nothing; a fake capturer's frames stand for theirs.
  */
 #include <stdio.h>
 #include "avd_stub.h"
@@ -456,7 +456,7 @@ API int avd_video_publishLocalCameraWithFakeCapturer(int handle, const CCamera *
     RET(result ? result : publish(r, localId, fake->type));
 }
 
-/* the machine's cameras (J12) */
+/* the machine's cameras */
 
 API int avd_videodevice_init(int videoHandle, AVDVideoDevice_Callback *cb, int *handle)
 {
@@ -565,7 +565,7 @@ API int avd_videodevice_setDefaultCamera(int handle, const char *deviceId)
     RET(0);
 }
 
-/* media statistics of a published device (J11) */
+/* media statistics of a published device */
 
 static void fourcc_name(uint32_t f, char *out)
 {

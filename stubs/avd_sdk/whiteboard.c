@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native AVD SDK and its server: the room's whiteboards (J16).
+ * Stand-in for the native AVD SDK and its server: the room's whiteboards.
  * Boards are kept by the room; nothing is drawn.
  */
 #include <stdio.h>
