@@ -29,6 +29,7 @@ namespace avd_sdk_cs.Tests
             var page = chat.getPublicHistoryMessage(true, 0, 25);
             Assert.Equal(Enumerable.Range(1, 25).Reverse().Select(i => "m" + i), page.Select(m => m.message));
             Assert.Equal("me", page[0].fromId);
+            Assert.Equal(page.Select(m => m.message), chat.getPublicHistoryMessageInner(true, 0, 25).Select(m => m.message));
             Assert.Equal("你好", chat.getPublicHistoryMessage(false, 0, 1).Single().message);
         }
 

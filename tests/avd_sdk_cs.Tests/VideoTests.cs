@@ -113,6 +113,15 @@ namespace avd_sdk_cs.Tests
             CCamera front = Peer.camera("camera0");
             CApi.avd_video_publishLocalCameraWithDevice(peerVideo, ref front);
             Assert.Equal(new[] { "peer_camera0" }, devices.getRemoteCameras("peer").Select(c => c.videodevice.device.id));
+            int capturer = 0;
+            fake.fakeVideoCapturer_create(ref capturer, VideoFormat.FOURCC_I420, 0, ref fakeCB);
+            for (int i = 1; i <= 20; i++)
+            {
+                CCamera more = Peer.camera("fake" + i);
+                Assert.Equal(0, CApi.avd_video_publishLocalCameraWithFakeCapturer(peerVideo, ref more, capturer));
+            }
+            Assert.Equal(20, devices.getRemoteCameras("peer").Count);
+            fake.fakeVideoCapturer_destory(ref capturer);
         }
 
         [Fact]
@@ -149,7 +158,7 @@ namespace avd_sdk_cs.Tests
         }
 
         [Fact]
-        public void FakeCapturerThatWillNotStartPublishesNothing()
+        public void FakeCapturerStartsOnlyWhenItsCallbackOrEventSaysSo()
         {
             Room room = joined();
             MVideo video = MVideo.getVideo(room);
@@ -157,13 +166,23 @@ namespace avd_sdk_cs.Tests
             int capturer = 0, stopped = 0;
             AVDFakeVideo_Callback cb = new AVDFakeVideo_Callback { onStart = () => false, onStop = () => stopped++ };
             fake.fakeVideoCapturer_create(ref capturer, VideoFormat.FOURCC_H264, 0, ref cb);
-            CCamera cam = Peer.camera("fake0");
+            CCamera cam = new CCamera();
+            cam.Init();
+            cam.videodevice.device.id = "fake0";
 
             Assert.Equal(ErrorCode.Err_Failure, fake.video_publishLocalCameraWithFakeCapturer(video.getMvideoHandle(), ref cam, capturer));
             Assert.False(fake.fakeVideoIsRunning(capturer));
             Assert.Empty(video.getPublishedCameras());
             fake.fakeVideoCapturer_destory(ref capturer);
             Assert.Equal(0, stopped);
+
+            fake.onStart += () => true;
+            fake.onStop += () => stopped++;
+            cb = new AVDFakeVideo_Callback();
+            fake.fakeVideoCapturer_create(ref capturer, VideoFormat.FOURCC_H264, 0, ref cb);
+            Assert.Equal(0, fake.video_publishLocalCameraWithFakeCapturer(video.getMvideoHandle(), ref cam, capturer));
+            fake.fakeVideoCapturer_destory(ref capturer);
+            Assert.Equal(1, stopped);
         }
 
         [Fact]

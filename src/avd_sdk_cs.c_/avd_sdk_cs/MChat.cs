@@ -127,6 +127,7 @@ namespace dorritix.avd
             List<cMessage> messageList = new List<cMessage>();
             if (count == 0)
                 return messageList;
+            reinitPtBuff((int)count);
             uint getcount = count;
             CApi.avd_chat_getPublicHistoryMessage(handle, latest, beginIndex, ref getcount, pt);
 
@@ -150,6 +151,7 @@ namespace dorritix.avd
 
             if (count == 0)
                 return messageList;
+            reinitPtBuff((int)count);
             uint getcount = count;
             CApi.avd_chat_getPrivateHistoryMessage(handle, userId, latest, beginIndex, ref getcount, pt);
 

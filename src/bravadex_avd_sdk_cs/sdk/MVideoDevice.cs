@@ -76,11 +76,11 @@ namespace dorritix.avd
             arrPtr[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CameraCapability)) * (int)arrSize);
             IntPtr pArr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(arrPtr, 0, pArr, 1);
-            CApi.avd_videodevice_getCameraCapabilities(handle, deviceId, ref iCnt, pArr);
             if (arrSize < iCnt)
             {
                 iCnt = arrSize;
             }
+            CApi.avd_videodevice_getCameraCapabilities(handle, deviceId, ref iCnt, pArr);
             for (int i = 0; i < iCnt; i++)
             {
                 CameraCapability capability = (CameraCapability)Marshal.PtrToStructure(arrPtr[0] + i * iTypeSize, typeof(CameraCapability));
@@ -110,11 +110,11 @@ namespace dorritix.avd
             arrPtr[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CCamera)) * (int)arrSize);
             IntPtr pArr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(arrPtr, 0, pArr, 1);
-            CApi.avd_videodevice_getRemoteCameras(handle, userid, ref iCnt, pArr);
             if (arrSize < iCnt)
             {
                 iCnt = arrSize;
             }
+            CApi.avd_videodevice_getRemoteCameras(handle, userid, ref iCnt, pArr);
             for (int i = 0; i < iCnt; i++)
             {
                 CCamera cccam = (CCamera)Marshal.PtrToStructure(arrPtr[0] + i * iTypeSize, typeof(CCamera));

@@ -170,6 +170,8 @@ namespace dorritix.avd
             videodevice.device.id = "";
             videodevice.device.realid = "";
 
+            videodevice.device.name ??= new byte[64];
+            videodevice.description ??= new byte[128];
             ReSet(videodevice.device.name, 64, 0);
             ReSet(videodevice.description, 128, 0);
         }

@@ -27,6 +27,8 @@ namespace dorritix.avd
         # region 对下接口
         public int fakeVideoCapturer_create(ref int videoCapturerHandle, UInt32 fourFormat, int isScreen, ref AVDFakeVideo_Callback cb)
         {
+            if (cb.onStart == null) cb.onStart = apiFakeCB.onStart;
+            if (cb.onStop == null) cb.onStop = apiFakeCB.onStop;
             return CApi.avd_fakeVideoCapturer_create(ref videoCapturerHandle, fourFormat, isScreen, ref cb);
         }
         public int fakeVideoCapturer_inputCapturedFrame(int videoCapturerHandle, UInt64 timestamp_ns, UInt32 format, int w, int h, byte[] data, int len, int rotation, bool mirror)
