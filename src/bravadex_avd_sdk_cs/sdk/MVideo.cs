@@ -70,8 +70,9 @@ namespace dorritix.avd
                 //取得utf8字符数组
                 byte[] utfString = System.Text.Encoding.UTF8.GetBytes(str);
 
-                //计算要复制的长度（新字符串长度超过max则截断）
-                int copyLen = byteArray.Length > utfString.Length ? utfString.Length : byteArray.Length;
+                //计算要复制的长度（新字符串长度达到max则截断，留出结尾的0，不截断多字节字符）
+                int copyLen = byteArray.Length > utfString.Length ? utfString.Length : byteArray.Length - 1;
+                while (copyLen > 0 && copyLen < utfString.Length && (utfString[copyLen] & 0xC0) == 0x80) copyLen--;
 
                 //复制数组
                 Array.Copy(utfString, byteArray, copyLen);
@@ -414,8 +415,7 @@ namespace dorritix.avd
         #region CBC
         void OnCameraStatusNotify(int handle, DeviceStatus status, string fromId)
         {
-            if (onCameraStatusNotify != null)
-                onCameraStatusNotify(status, fromId);
+            onCameraStatusNotify?.Invoke(status, fromId);
         }
 
         void OnCameraDataNotify(int handle, int level, string description, string fromId)

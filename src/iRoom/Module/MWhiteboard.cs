@@ -217,7 +217,8 @@ namespace dorritix.avd
             {
                 byte[] buffer = new byte[max];
                 byte[] srcBuffer = System.Text.Encoding.UTF8.GetBytes(str);
-                int copylen = buffer.Length > srcBuffer.Length ? srcBuffer.Length : buffer.Length;
+                int copylen = buffer.Length > srcBuffer.Length ? srcBuffer.Length : buffer.Length - 1;
+                while (copylen > 0 && copylen < srcBuffer.Length && (srcBuffer[copylen] & 0xC0) == 0x80) copylen--;
                 Array.Copy(srcBuffer, buffer, copylen);
                 return buffer;
             }

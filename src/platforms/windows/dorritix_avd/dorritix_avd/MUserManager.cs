@@ -150,7 +150,7 @@ namespace dorritix.avd
             int ret =CApi.avd_usermanager_getParticipants(handle, 0, ref len, ref buf);
             if (ret != 0 || len == 0) return new List<User>();
 
-            return buf.ToList();
+            return buf.Take((int)len).ToList();
         }
 
 

@@ -211,6 +211,7 @@ namespace dorritix.avd
             {
                 return 1005;
             }
+            checkStatus();
 
             return CApi.avd_screen_startOtherAnnotation(handle, screenId, renderHandle.nativeHandle());
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using dorritix.avd.imp;
 using System.Diagnostics;
 
@@ -7,6 +8,8 @@ namespace dorritix.avd
     public class MLocalrecord:MModule
     {
         private AVDmlocalrecord_Callback apiCB;
+        //调用者的回调交给了native，在此保持引用，免被回收
+        private Dictionary<string, AVDmlocalrecord_Callback> streamOutCBs = new Dictionary<string, AVDmlocalrecord_Callback>();
 
         public MLocalrecord(Room room) : base(room, Type.localrecord)
         {
@@ -47,6 +50,7 @@ namespace dorritix.avd
 
             apiCB.onRecordvideoStreamOut = new imp_record_videoStreamOut(onRecordvideoStreamOut);
             apiCB.onRecordaudioStreamOut = new imp_record_audioStreamOut(onRecordaudioStreamOut);
+            streamOutCBs[recorderId] = cb;
             return CApi.avd_localrecord_createRecorderWithStreamOut(handle, ref cb, recorderId, ref len, continueDecode);
         }
 
