@@ -36,7 +36,7 @@ namespace dorritix.avd
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
         public byte[] boardId;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserId)]
         public byte[] ownId;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
@@ -170,10 +170,10 @@ namespace dorritix.avd
             videodevice.device.id = "";
             videodevice.device.realid = "";
 
-            videodevice.device.name ??= new byte[64];
-            videodevice.description ??= new byte[128];
-            ReSet(videodevice.device.name, 64, 0);
-            ReSet(videodevice.description, 128, 0);
+            videodevice.device.name ??= new byte[Utils.Max_DeviceName];
+            videodevice.description ??= new byte[Utils.Max_DeviceDescription];
+            ReSet(videodevice.device.name, Utils.Max_DeviceName, 0);
+            ReSet(videodevice.description, Utils.Max_DeviceDescription, 0);
         }
     };
     

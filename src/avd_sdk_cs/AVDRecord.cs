@@ -20,26 +20,26 @@ namespace dorritix.avd
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
         public byte[] tags;                     
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string userId;                
 
         public MediaFileType fileType;          
         public RecordAudioType audioType;       
         public RecordVideoType videoType;       
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UrlLen)]
         public string url;                    
 
         public long size;
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_TimeLen)]
         public string createTime;            
 
         public long duration;                   
 
         public RecordStatus status;
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_RoomId)]
         public string roomId;
 
         public void initUserInfo(string aroomId, string auserId)

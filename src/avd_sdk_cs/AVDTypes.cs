@@ -9,7 +9,7 @@ namespace dorritix.avd
     {
         public CDevice device;
         public uint level;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_DeviceDescription)]
         public byte[] description;
         public uint deviceQualities;
         public uint publishedQualities;
@@ -41,11 +41,11 @@ namespace dorritix.avd
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
     public struct CDevice
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_DeviceId)]
         public string id;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_DeviceId)]
         public string realid;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_DeviceName)]
         public byte[] name;
         public DeviceStatus status;
     }
@@ -154,11 +154,11 @@ namespace dorritix.avd
     public struct Message
     {
         public uint timestamp;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string fromId;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserName)]
         public byte[] fromName;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1024)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_Message)]
         public byte[] message;
     };
 
@@ -238,21 +238,21 @@ namespace dorritix.avd
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
     public struct RoomInfo
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_RoomId)]
         public string roomId;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_RoomName)]
         public byte[] roomName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_RoomId)]
         public string appRoomId;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_RoomName)]
         public byte[] roomTopic;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string ownerId;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string hostId;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Password)]
         public string hostPassword;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Password)]
         public string confPassword;
         public UInt32 startTime;
         public UInt32 duration;
@@ -307,9 +307,9 @@ namespace dorritix.avd
         public NetworkStats netstats;
         public int available_receive_bandwidth;
         public int available_send_bandwidth;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Address)]
         public string local_address;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Address)]
         public string remote_address;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
         public string transport_type;
@@ -345,18 +345,18 @@ namespace dorritix.avd
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
     public struct TUserId
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string userId;
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
     public struct User
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string userId;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserName)]
         public byte[] userName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserData)]
         public string userData;
         public UserStatus status;
     }
@@ -383,7 +383,7 @@ namespace dorritix.avd
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 640)]
         public char[] userids;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_DEF.MAX_AUDIO_SPEAKER)]
         public int[] levels;
 
     }

@@ -334,7 +334,7 @@ namespace dorritix.avd
                 audioInfo.count = info.count;
                 for (int i = 0; i < info.count; i++)
                 {
-                    String id = new String(info.userids, i * 40, 40).Split('\0')[0];
+                    String id = new String(info.userids, i * MAX_DEF.Max_UserId, MAX_DEF.Max_UserId).Split('\0')[0];
                     int level = info.levels[i];
 
                     audioInfo.userids.Add(id);

@@ -70,7 +70,7 @@ namespace dorritix.avd
         {
             checkStatus();
 
-            byte[] utf8String = Utils.StrToUtf8ByteArray(message, 1024,false);
+            byte[] utf8String = Utils.StrToUtf8ByteArray(message, Utils.Max_Message,false);
             return CApi.avd_chat_sendPublicMessage(handle, utf8String, (uint)utf8String.Length);
         }
 
@@ -83,7 +83,7 @@ namespace dorritix.avd
         {
             checkStatus();
 
-            byte[] utf8String = Utils.StrToUtf8ByteArray(message, 1024,false);
+            byte[] utf8String = Utils.StrToUtf8ByteArray(message, Utils.Max_Message,false);
             return CApi.avd_chat_sendPrivateMessage(handle, utf8String, (uint)utf8String.Length, toId);
         }
 

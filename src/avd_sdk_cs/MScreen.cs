@@ -141,7 +141,7 @@ namespace dorritix.avd
 
             if (render == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
 
             checkStatus();
@@ -154,7 +154,7 @@ namespace dorritix.avd
 
             if (render == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
 
             checkStatus();
@@ -209,7 +209,7 @@ namespace dorritix.avd
         {
             if (renderHandle == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
             checkStatus();
 

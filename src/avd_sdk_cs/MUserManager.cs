@@ -84,7 +84,7 @@ namespace dorritix.avd
         public string getSelfUserId()
         {
             checkStatus();
-            uint len = 40;
+            uint len = Utils.Max_UserId;
             byte[] buf = new byte[len];
             CApi.avd_usermanager_getSelfUserId(handle, buf, ref len);
 
@@ -93,7 +93,7 @@ namespace dorritix.avd
         public String getSelfUserData()
         {
             checkStatus();
-            uint len = 128;
+            uint len = Utils.Max_UserData;
             byte[] buf = new byte[len];
             CApi.avd_usermanager_getSelfUserData(handle, buf, ref len);
 
@@ -175,7 +175,7 @@ namespace dorritix.avd
         {
             checkStatus();
 
-            uint len = 40;
+            uint len = Utils.Max_UserId;
             byte[] buf = new byte[len];
             CApi.avd_usermanager_getOwnerId(handle, deviceId, buf, ref len);
 
@@ -184,7 +184,7 @@ namespace dorritix.avd
         public string getOwnerName(string deviceId)
         {
             checkStatus();
-            uint len = 32;
+            uint len = Utils.Max_UserName;
             byte[] buf = new byte[len];
             CApi.avd_usermanager_getOwnerName(handle, deviceId, buf, ref len);
 

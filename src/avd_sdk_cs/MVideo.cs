@@ -133,8 +133,8 @@ namespace dorritix.avd
         {
             cdv.id = dv.id;
             cdv.realid = dv.realid;
-            cdv.name = GetUtf8Bytes(dv.name, 64);
-            if (cdv.name.Length != 64) return false;
+            cdv.name = GetUtf8Bytes(dv.name, Utils.Max_DeviceName);
+            if (cdv.name.Length != Utils.Max_DeviceName) return false;
             cdv.status = dv.status;
             return true;
         }
@@ -147,8 +147,8 @@ namespace dorritix.avd
             if (!b) return b;
 
             cdv.level = dv.level;
-            cdv.description = GetUtf8Bytes(dv.description, 128);
-            if (cdv.description.Length != 128) return false;
+            cdv.description = GetUtf8Bytes(dv.description, Utils.Max_DeviceDescription);
+            if (cdv.description.Length != Utils.Max_DeviceDescription) return false;
             cdv.deviceQualities = dv.deviceQualities;
             cdv.publishedQualities = dv.publishedQualities;
             return true;
@@ -177,7 +177,7 @@ namespace dorritix.avd
         {
             if (render == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
             checkStatus();
             return CApi.avd_video_previewLocalCamera(handle, render.nativeHandle());
@@ -198,7 +198,7 @@ namespace dorritix.avd
         {
             if (render == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
             checkStatus();
             return CApi.avd_video_unpreviewLocalCameraWithDeviceId(handle, deviceId);
@@ -364,7 +364,7 @@ namespace dorritix.avd
         {
             if (render == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
             checkStatus();
             return CApi.avd_video_attachRender(handle, deviceid, render.nativeHandle());
@@ -375,7 +375,7 @@ namespace dorritix.avd
         {
             if (render == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
             checkStatus();
             return CApi.avd_video_detachRender(handle, render.nativeHandle());

@@ -233,7 +233,7 @@ namespace dorritix.avd
         public void convertWhiteboard2C(Whiteboard wb, ref TWhiteboard cwb)
         {
             cwb.boardId = GetUtf8Bytes(wb.boardId,128);
-            cwb.ownId = GetUtf8Bytes(wb.ownId,40);
+            cwb.ownId = GetUtf8Bytes(wb.ownId,Utils.Max_UserId);
             cwb.title = GetUtf8Bytes(wb.title,128);
             cwb.description = GetUtf8Bytes(wb.description,128);
             cwb.filenamebkg = GetUtf8Bytes(wb.filenamebkg,128);

@@ -176,7 +176,7 @@ namespace dorritix.avd
             User user = new User
             {
                 userId = userId,
-                userName = Utils.StrToUtf8ByteArray(userName, 32, true)
+                userName = Utils.StrToUtf8ByteArray(userName, Utils.Max_UserName, true)
             };
 
             return CApi.avd_room_join(handle, ref user, password, null);
@@ -231,7 +231,7 @@ namespace dorritix.avd
 
         public string getRoomId()
         {
-            uint idlen = 64;
+            uint idlen = Utils.Max_RoomId;
             byte[] roomId = new byte[idlen];
             CApi.avd_room_getRoomId(handle, roomId, ref idlen);
 
@@ -241,7 +241,7 @@ namespace dorritix.avd
         public string getAppRoomId()
         {
             checkStatus();
-            uint idlen = 64;
+            uint idlen = Utils.Max_RoomId;
             byte[] appRoomId = new byte[idlen];
             CApi.avd_room_getAppRoomId(handle, appRoomId, ref idlen);
 
@@ -251,7 +251,7 @@ namespace dorritix.avd
         public string getRoomName()
         {
             checkStatus();
-            uint rnamelen = 256;
+            uint rnamelen = Utils.Max_RoomName;
             byte[] roomName = new byte[rnamelen];
             CApi.avd_room_getRoomName(handle, roomName, ref rnamelen);
 
@@ -261,7 +261,7 @@ namespace dorritix.avd
         public string getRoomTopic()
         {
             checkStatus();
-            uint rtopiclen = 256;
+            uint rtopiclen = Utils.Max_RoomName;
             byte[] roomTopic = new byte[rtopiclen];
             CApi.avd_room_getRoomTopic(handle, roomTopic, ref rtopiclen);
 
