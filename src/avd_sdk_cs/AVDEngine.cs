@@ -28,8 +28,7 @@ namespace dorritix.avd
             UInt32 _b = (Convert.ToUInt32(b) << 8);
             UInt32 _c = (Convert.ToUInt32(c) << 16);
             UInt32 _d = (Convert.ToUInt32(d) << 24);
-            UInt32 ret = _a | _b | _c | _d;
-            return ret;
+            return _a | _b | _c | _d;
         }
     }    
     

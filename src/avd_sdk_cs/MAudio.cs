@@ -39,7 +39,7 @@ namespace dorritix.avd
             apiCB.onCloseMicrophoneResult = OnCloseMicrophoneResult;
             apiCB.onSubscribeResult = OnSubscribeResult;
             apiCB.onUnsubscribeResult = OnUnsubscribeResult;
-            int re = CApi.avd_audio_init(room.getHandle(), ref apiCB, ref handle);
+            CApi.avd_audio_init(room.getHandle(), ref apiCB, ref handle);
             Trace.WriteLine(string.Format("MAudio handle：{0}", handle));
         }
 
@@ -66,8 +66,7 @@ namespace dorritix.avd
 
         public static MAudio getAudio(Room room)
         {
-            MAudio audio = (MAudio)room.getModule(Type.audio);
-            return audio;
+            return (MAudio)room.getModule(Type.audio);
         }
 
         /// <summary>

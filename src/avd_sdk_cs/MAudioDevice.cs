@@ -43,7 +43,7 @@ namespace dorritix.avd
             apiCB.onSpeakerPlugout = OnSpeakerPlugout;
             apiCB.onMicrophoneVolumeChanged = OnMicrophoneVolumeChanged;
             apiCB.onSpeakerVolumeChanged = OnSpeakerVolumeChanged;
-            int ret = CApi.avd_audiodevice_init(audioHandle, ref apiCB, ref handle);
+            CApi.avd_audiodevice_init(audioHandle, ref apiCB, ref handle);
             Trace.WriteLine(string.Format("MAudioDevice handle：{0}", handle));
         }
 

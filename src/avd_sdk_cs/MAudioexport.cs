@@ -15,7 +15,7 @@ namespace dorritix.avd
             :base(room, Type.audioexport)
         {
             apiCB.audioStreamOut = OnAudioStreamOut;
-            int re = CApi.avd_Audioexport_init(room.getHandle(), ref apiCB, ref handle);
+            CApi.avd_Audioexport_init(room.getHandle(), ref apiCB, ref handle);
             Trace.WriteLine(string.Format("MAudioexport handle：{0}", handle));
         }
 
@@ -44,8 +44,7 @@ namespace dorritix.avd
 
         public static MAudioexport getAudioexport(Room room)
         {
-            MAudioexport audioexport = (MAudioexport)room.getModule(Type.audioexport);
-            return audioexport;
+            return (MAudioexport)room.getModule(Type.audioexport);
         }
 
         /// <summary>

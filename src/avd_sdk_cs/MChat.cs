@@ -31,7 +31,7 @@ namespace dorritix.avd
         {
             apiCB.onPrivateMessage = OnPrivateMessage;
             apiCB.onPublicMessage = OnPublicMessage;
-            int re = CApi.avd_chat_init(room.getHandle(), ref apiCB, ref handle);
+            CApi.avd_chat_init(room.getHandle(), ref apiCB, ref handle);
 
             initPtBuff();
             Trace.WriteLine(string.Format("MChat handle：{0}", handle));
@@ -59,8 +59,7 @@ namespace dorritix.avd
 
         public static MChat getChat(Room room)
         {
-            MChat chat = (MChat)room.getModule(Type.chat);
-            return chat;
+            return (MChat)room.getModule(Type.chat);
         }
 
         /// <summary>
@@ -99,7 +98,7 @@ namespace dorritix.avd
         {
             ptArray = new IntPtr[1];
             megSize = Marshal.SizeOf(typeof(Message));
-            ptArray[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Message)) * once_max_item);
+            ptArray[0] = Marshal.AllocHGlobal(megSize * once_max_item);
             pt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(ptArray, 0, pt, 1);
         }
@@ -248,8 +247,7 @@ namespace dorritix.avd
 
         public static String GetDefaultString(byte[] utf8String)
         {
-            var s = Encoding.UTF8.GetString(utf8String);
-            return s;
+            return Encoding.UTF8.GetString(utf8String);
         }
 
         private void OnPublicMessage(int handle, ref Message message)

@@ -126,7 +126,7 @@ namespace dorritix.avd
             List<ScreenWindow> windows = new List<ScreenWindow>();
             IntPtr[] wins = { IntPtr.Zero};
             int cswSize = Marshal.SizeOf(typeof(CScreenWindow));
-            wins[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CScreenWindow)) * 100);
+            wins[0] = Marshal.AllocHGlobal(cswSize * 100);
             IntPtr pWins = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(wins, 0, pWins, 1);
             CApi.avd_getScreenWindows(out size, pWins);

@@ -41,7 +41,7 @@ namespace dorritix.avd
             apiCB.onUserUpdateNotify = new imp_onUserUpdateNotify(OnUserUpdate);
             apiCB.onUserStatusNotify = new imp_onUserStatusNotify(OnUserStatus);
             apiCB.onUserDataNotify = new imp_onUserDataNotify(OnUserData);
-            int ret = CApi.avd_usermanager_init(room.getHandle(), ref apiCB, ref handle);
+            CApi.avd_usermanager_init(room.getHandle(), ref apiCB, ref handle);
             Trace.WriteLine(String.Format("MUserManager handle：{0}", handle));
         }
         ~MUserManager()

@@ -31,7 +31,7 @@ namespace dorritix.avd
             apiCB.onUnsubscribeResult = OnUnsubscribeResult;
             apiCB.onCameraCapabilityNotify = OnCameraCapabilityNotify;
 
-            var r = CApi.avd_video_init(room.getHandle(), ref apiCB, ref handle);
+            CApi.avd_video_init(room.getHandle(), ref apiCB, ref handle);
             System.Diagnostics.Trace.WriteLine($"MVideo handle：{handle}");
         }
 
@@ -88,9 +88,7 @@ namespace dorritix.avd
         public static string GetDefaultString(byte[] utf8String)
         {
             //将utf8字符数组转换为字符串
-            string str = Utils.GetUtf8String(utf8String);
-
-            return str;
+            return Utils.GetUtf8String(utf8String);
         }
         #endregion
 
@@ -142,8 +140,7 @@ namespace dorritix.avd
 
         public static bool convertCVideoDeviceFromVideoDevice(ref CVideoDevice cdv, VideoDevice dv)
         {
-            bool b = false;
-            b = convertCDeviceFromDevice(ref cdv.device, dv.device);
+            bool b = convertCDeviceFromDevice(ref cdv.device, dv.device);
             if (!b) return b;
 
             cdv.level = dv.level;
@@ -156,8 +153,7 @@ namespace dorritix.avd
 
         public static bool convertCCamertFromCamer(ref CCamera ccam, Camera cam)
         {
-            bool b = false;
-            b = convertCVideoDeviceFromVideoDevice(ref ccam.videodevice, cam.videodevice);
+            bool b = convertCVideoDeviceFromVideoDevice(ref ccam.videodevice, cam.videodevice);
             ccam.type = cam.type;
 
             return b;
@@ -165,8 +161,7 @@ namespace dorritix.avd
 
         public static bool converCScreenWindowFromSCrrenWnd(ref CScreenWindow cscrn, ScreenWindow scrn)
         {
-            bool b = false;
-            b = convertCVideoDeviceFromVideoDevice(ref cscrn.videodevice, scrn.videodevice);
+            bool b = convertCVideoDeviceFromVideoDevice(ref cscrn.videodevice, scrn.videodevice);
             cscrn.type = scrn.type;
 
             return b;

@@ -21,7 +21,7 @@ namespace dorritix.avd
             apiCB.onCameraPlugin = OnCameraPlugin;
             apiCB.onCameraPlugout = OnCameraPlugout;
 
-            var r = CApi.avd_videodevice_init(videoHandle, ref apiCB, ref handle);
+            CApi.avd_videodevice_init(videoHandle, ref apiCB, ref handle);
             System.Diagnostics.Trace.WriteLine($"MVideoDevice handle：{handle}");
         }
 
@@ -73,7 +73,7 @@ namespace dorritix.avd
             if (iCnt == 0) return new List<CameraCapability>();
 
             List<CameraCapability> arr = new List<CameraCapability>();
-            arrPtr[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CameraCapability)) * (int)arrSize);
+            arrPtr[0] = Marshal.AllocHGlobal(iTypeSize * (int)arrSize);
             IntPtr pArr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(arrPtr, 0, pArr, 1);
             if (arrSize < iCnt)
@@ -107,7 +107,7 @@ namespace dorritix.avd
             if (iCnt == 0) return new List<Camera>();
 
             List<Camera> arr = new List<Camera>();
-            arrPtr[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CCamera)) * (int)arrSize);
+            arrPtr[0] = Marshal.AllocHGlobal(iTypeSize * (int)arrSize);
             IntPtr pArr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(arrPtr, 0, pArr, 1);
             if (arrSize < iCnt)

@@ -33,7 +33,7 @@ namespace dorritix.avd
             apiCB.onShareBoardNotify = new imp.imp_onShareBoardNotify(OnShareBoardNotify);
             apiCB.onUpdateBoardNotify = new imp.imp_onUpdateBoardNotify(OnUpdateBoardNotify);
             apiCB.onSetBackgroundResult = new imp.imp_onSetBackgroundResult(OnSetBackgroundResult);
-            int ret = imp.CApi.avd_whitebord_init(room.getHandle(), ref apiCB, ref this.handle);
+            imp.CApi.avd_whitebord_init(room.getHandle(), ref apiCB, ref this.handle);
             Trace.WriteLine(string.Format("MWhiteboard handle：{0}",handle));
         }
         ~MWhiteBoard()
@@ -196,8 +196,7 @@ namespace dorritix.avd
         public static string GetDefaultString(byte[] utf8String)
         {
             int len = Array.IndexOf(utf8String, (byte)0);
-            string result = System.Text.Encoding.UTF8.GetString(utf8String, 0, len < 0 ? utf8String.Length : len);
-            return result;
+            return System.Text.Encoding.UTF8.GetString(utf8String, 0, len < 0 ? utf8String.Length : len);
         }
         /// <summary>
         /// 取得utf8字符串需要的内存（字节）
