@@ -22,7 +22,7 @@ namespace dorritix.avd
         AVDChat_Callback apiCB;
         IntPtr[] ptArray;
         IntPtr pt;
-        int megSize = 0;
+        int msgSize = 0;
         int once_max_item = 20;
         public int all_max_item = 1000;
 
@@ -97,8 +97,8 @@ namespace dorritix.avd
         private void initPtBuff()
         {
             ptArray = new IntPtr[1];
-            megSize = Marshal.SizeOf(typeof(Message));
-            ptArray[0] = Marshal.AllocHGlobal(megSize * once_max_item);
+            msgSize = Marshal.SizeOf(typeof(Message));
+            ptArray[0] = Marshal.AllocHGlobal(msgSize * once_max_item);
             pt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(ptArray, 0, pt, 1);
         }
@@ -134,7 +134,7 @@ namespace dorritix.avd
                 return messageList;
             for (int i = 0; i < getcount; i++)
             {
-                Message cmessage = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * megSize), typeof(Message));
+                Message cmessage = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * msgSize), typeof(Message));
                 cMessage amessage = new cMessage();
                 converMsgStruc(cmessage, ref amessage);
                 messageList.Add(amessage);
@@ -156,7 +156,7 @@ namespace dorritix.avd
 
             for (int i = 0; i < getcount; i++)
             {
-                Message cmessage = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * megSize), typeof(Message));
+                Message cmessage = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * msgSize), typeof(Message));
                 cMessage amessage = new cMessage();
                 converMsgStruc(cmessage, ref amessage);
                 messageList.Add(amessage);

@@ -248,10 +248,10 @@ namespace dorritix.avd
             if (iCnt == 0) return arr;
             for (uint i = 0; i < iCnt; i++)
             {
-                CCamera cccam = new CCamera();
+                CCamera ccam = new CCamera();
                 Camera cam = new Camera();
-                CApi.avd_video_getPublishedCamera(handle, i, ref cccam);
-                convertCCamertToCamer(cccam, ref cam);
+                CApi.avd_video_getPublishedCamera(handle, i, ref ccam);
+                convertCCamertToCamer(ccam, ref cam);
                 arr.Add(cam);
             }
             return arr;
@@ -267,10 +267,10 @@ namespace dorritix.avd
             if (iCnt == 0) return arr;
             for (uint i = 0; i < iCnt; i++)
             {
-                CCamera cccam = new CCamera();
+                CCamera ccam = new CCamera();
                 Camera cam = new Camera();
-                CApi.avd_video_getSubscribedCamera(handle, i, ref cccam);
-                convertCCamertToCamer(cccam, ref cam);
+                CApi.avd_video_getSubscribedCamera(handle, i, ref ccam);
+                convertCCamertToCamer(ccam, ref cam);
                 arr.Add(cam);
             }
             return arr;

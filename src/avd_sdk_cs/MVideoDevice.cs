@@ -52,10 +52,10 @@ namespace dorritix.avd
             if (iCnt == 0) return arr;
             for (uint i = 0; i < iCnt; i++)
             {
-                CCamera cccam = new CCamera();
+                CCamera ccam = new CCamera();
                 Camera cam = new Camera();
-                CApi.avd_videodevice_getLocalCamera(handle, i, ref cccam);
-                MVideo.convertCCamertToCamer(cccam, ref cam);
+                CApi.avd_videodevice_getLocalCamera(handle, i, ref ccam);
+                MVideo.convertCCamertToCamer(ccam, ref cam);
                 arr.Add(cam);
             }
             return arr;
@@ -117,9 +117,9 @@ namespace dorritix.avd
             CApi.avd_videodevice_getRemoteCameras(handle, userid, ref iCnt, pArr);
             for (int i = 0; i < iCnt; i++)
             {
-                CCamera cccam = (CCamera)Marshal.PtrToStructure(arrPtr[0] + i * iTypeSize, typeof(CCamera));
+                CCamera ccam = (CCamera)Marshal.PtrToStructure(arrPtr[0] + i * iTypeSize, typeof(CCamera));
                 Camera cam = new Camera();
-                MVideo.convertCCamertToCamer(cccam, ref cam);
+                MVideo.convertCCamertToCamer(ccam, ref cam);
                 arr.Add(cam);
             }
             //释放intptr的内存
